@@ -1,0 +1,19 @@
+#pragma warning disable format
+
+using System;
+
+namespace AppKit__NSAlert {
+	[_NSAlertDelegate_Proxy]
+	public sealed class _NSAlertDelegate_Proxy  : global::ObjCRuntime.NSObjectProxyAttribute {
+		public override global::Foundation.NSObject? CreateObject (IntPtr v)
+		{
+			return null;
+		}
+
+		public override IntPtr GetClassHandle (ref bool v)
+		{
+			v = true;
+			return global::ObjCRuntime.Class.GetHandle ("AppKit_NSAlert__NSAlertDelegate");
+		}
+	}
+}

@@ -1,0 +1,5 @@
+namespace System.Runtime.CompilerServices {
+	internal sealed class IgnoresAccessChecksToAttribute : Attribute {
+		public IgnoresAccessChecksToAttribute (string v) { }
+	}
+}
