@@ -5,7 +5,3 @@ public enum ServeApprovalDecision { Allow, AlwaysAllow, Deny, }
 public enum FileTransferState { Offered, AwaitingApproval, Accepted, Transferring, Verifying, Completed, Rejected, Canceled, Failed }
 public enum FileRejectReason { Denied, NotFound, TooLarge, NoSpace, PathDenied, NotTrusted, Busy }
 
-public interface IFileTransferApprover
-{
-    Task<ServeApprovalDecision> RequestServeApprovalAsync(Pairing.PairedPeer peer, string path, long sizeBytes, CancellationToken ct);
-}

@@ -2,19 +2,6 @@ using Microsoft.Data.Sqlite;
 
 namespace CyriNix.Core.Pairing;
 
-public sealed class PairedPeer
-{
-    public required string DeviceId { get; init; }
-    public required string DisplayName { get; set; }
-    public required string Platform { get; set; }
-    public required byte[] SharedSecret { get; init; }
-    public string? LastKnownHost { get; set; }
-    public int LastKnownDataPort { get; set; } = 43225;
-    public DateTimeOffset PairedAtUtc { get; init; } = DateTimeOffset.UtcNow;
-    public DateTimeOffset LastSeenUtc { get; set; } = DateTimeOffset.UtcNow;
-    public bool TrustedForFileServe { get; set; } = false;
-}
-
 public sealed class PairedPeerStore : IDisposable
 {
     private const string DisplayNameKey = "display_name";

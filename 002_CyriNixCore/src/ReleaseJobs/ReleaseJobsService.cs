@@ -29,23 +29,3 @@ internal enum ReleaseHostPlatform
     Other
 }
 
-public static class ReleaseJobProducts
-{
-    public const string Talavine = "talavine";
-    public const string CyriNix = "cyrinix";
-    public const string Vibes = "vibes";
-    public const string TalavineMobile = "talavine-mobile";
-}
-
-public static class ReleaseJobOperations
-{
-    public const string Preflight = "preflight";
-    public const string Build = "build";
-    public const string Publish = "publish";
-}
-
-public static class ReleaseJobPlatforms
-{
-    public const string Windows = "windows";
-    public const string Mac = "mac";
-}
