@@ -4,11 +4,35 @@ using Microsoft.Extensions.Logging;
 using ModelContextProtocol.Protocol;
 using CyriNix.Mcp;
 using CyriNix.Mcp.Tools;
+using CyriNix.Core.Services;
 
 namespace CyriNix.McpBridge;
 
 public static class McpStdioBridge
 {
+    /// <summary>
+    /// Accepts both --data-dir=path and --data-dir path, and the first match wins. Quotes are
+    /// trimmed and a relative path resolves against the current directory. A trailing --data-dir
+    /// with no value is skipped, and the default data directory is returned.
+    /// </summary>
+    public static string ResolveDataDirectory(string[] args)
+    {
+        for (var i = 0; i < args.Length; i++)
+        {
+            if (args[i].StartsWith("--data-dir=", StringComparison.OrdinalIgnoreCase))
+            {
+                return Path.GetFullPath(args[i]["--data-dir=".Length..].Trim('"'));
+            }
+
+            if (string.Equals(args[i], "--data-dir", StringComparison.OrdinalIgnoreCase) && i + 1 < args.Length)
+            {
+                return Path.GetFullPath(args[i + 1].Trim('"'));
+            }
+        }
+
+        return CyriNixPaths.DefaultDataDirectory();
+    }
+
     public static async Task RunAsync(string dataDirectory, string version, CancellationToken ct = default)
     {
         HostApplicationBuilder builder = Host.CreateApplicationBuilder();
