@@ -1,0 +1,108 @@
+/*
+ * A minimal HTTP/1.1 reader and writer for one request per connection, used by the loopback
+ * control channel and the business receiver (plain or over an SslStream). It reads the request
+ * line, the headers and a Content-Length body, and writes a JSON response that closes the
+ * connection.
+ */
+using System.Text;
+
+namespace CyriNix.Core.Control;
+
+public static class HttpMini
+{
+    private const int MaxHeaderBytes = 64 * 1024;
+    private const int MaxBodyBytes = 16 * 1024 * 1024;
+
+    public sealed class Request
+    {
+        public string Method { get; init; } = string.Empty;
+        /// <summary>The path without the query string.</summary>
+        public string Path { get; init; } = string.Empty;
+        /// <summary>The raw query string without the leading '?'.</summary>
+        public string Query { get; init; } = string.Empty;
+        /// <summary>Header names match case-insensitively.</summary>
+        public IReadOnlyDictionary<string, string> Headers { get; init; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public string Body { get; init; } = string.Empty;
+        public bool Expect100Continue { get; init; }
+    }
+
+    /// <summary>
+    /// Reads one request. A closed stream, an oversized head or body, or a malformed request line
+    /// or header gives null.
+    /// </summary>
+    public static async Task<Request?> ReadRequestAsync(Stream stream, CancellationToken ct)
+    {
+        var head = new List<byte>();
+        var one = new byte[1];
+        // The head is read a byte at a time so nothing of the body is consumed before its length is known.
+        while (head.Count < 4 || head[^4] != '\r' || head[^3] != '\n' || head[^2] != '\r' || head[^1] != '\n')
+        {
+            if (head.Count >= MaxHeaderBytes || await stream.ReadAsync(one, ct).ConfigureAwait(false) == 0)
+                return null;
+            head.Add(one[0]);
+        }
+
+        var lines = Encoding.ASCII.GetString(head.ToArray()).Split("\r\n");
+        var requestLine = lines[0].Split(' ');
+        if (requestLine.Length != 3 || !requestLine[2].StartsWith("HTTP/1.", StringComparison.Ordinal))
+            return null;
+
+        var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var line in lines.Skip(1).Where(l => l.Length > 0))
+        {
+            var colon = line.IndexOf(':');
+            if (colon <= 0) return null;
+            headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
+        }
+
+        var length = 0;
+        if (headers.TryGetValue("Content-Length", out var lengthText)
+            && (!int.TryParse(lengthText, out length) || length < 0 || length > MaxBodyBytes))
+            return null;
+        var body = new byte[length];
+        var read = 0;
+        while (read < length)
+        {
+            var n = await stream.ReadAsync(body.AsMemory(read), ct).ConfigureAwait(false);
+            if (n == 0) return null;
+            read += n;
+        }
+
+        var target = requestLine[1];
+        var question = target.IndexOf('?');
+        return new Request
+        {
+            Method = requestLine[0].ToUpperInvariant(),
+            Path = question < 0 ? target : target[..question],
+            Query = question < 0 ? string.Empty : target[(question + 1)..],
+            Headers = headers,
+            Body = Encoding.UTF8.GetString(body),
+            Expect100Continue = headers.TryGetValue("Expect", out var expect)
+                && expect.Equals("100-continue", StringComparison.OrdinalIgnoreCase),
+        };
+    }
+
+    /// <summary>Writes a JSON response with the given status and closes the exchange.</summary>
+    public static async Task WriteResponseAsync(Stream stream, int status, string body, CancellationToken ct)
+    {
+        var payload = Encoding.UTF8.GetBytes(body);
+        var head = $"HTTP/1.1 {status} {Reason(status)}\r\nContent-Type: application/json; charset=utf-8\r\n" +
+                   $"Content-Length: {payload.Length}\r\nConnection: close\r\n\r\n";
+        await stream.WriteAsync(Encoding.ASCII.GetBytes(head), ct).ConfigureAwait(false);
+        await stream.WriteAsync(payload, ct).ConfigureAwait(false);
+        await stream.FlushAsync(ct).ConfigureAwait(false);
+    }
+
+    private static string Reason(int status) => status switch
+    {
+        200 => "OK",
+        400 => "Bad Request",
+        401 => "Unauthorized",
+        403 => "Forbidden",
+        404 => "Not Found",
+        409 => "Conflict",
+        422 => "Unprocessable Entity",
+        501 => "Not Implemented",
+        _ => status >= 500 ? "Internal Server Error" : "Status",
+    };
+}
