@@ -344,11 +344,27 @@ public sealed class AgentMessageStore : IDisposable
     }
 
     /// <summary>
+    /// Keeps a refused message as a de-duplication tombstone but hides it from
+    /// pollers, so a redelivery is still recognised and never shown as new.
+    /// </summary>
+    public void HideInbound(string messageId)
+    {
+        lock (_writeLock)
+        {
+            using var cmd = _connection.CreateCommand();
+            cmd.CommandText = "UPDATE agent_inbox SET drained = 1 WHERE message_id = $id";
+            cmd.Parameters.AddWithValue("$id", messageId);
+            cmd.ExecuteNonQuery();
+        }
+    }
+
+    /// <summary>
     /// Returns and marks drained every message not yet read by an agent, in
     /// arrival order. "Drained" is the durable read marker, so a message is
-    /// handed out to pollers only once.
+    /// handed out to pollers only once. A conversation id limits both to that
+    /// conversation; null means every conversation.
     /// </summary>
-    public IReadOnlyList<InboundAgentMessage> DrainInbox()
+    public IReadOnlyList<InboundAgentMessage> DrainInbox(string? conversationId = null)
     {
         lock (_writeLock)
         {
@@ -358,8 +374,10 @@ public sealed class AgentMessageStore : IDisposable
                 read.CommandText = """
 
                     SELECT message_id, peer_device_id, peer_display_name, conversation_id, correlation_id, kind, text, lane_version, received_utc_ms
-                    FROM agent_inbox WHERE drained = 0 ORDER BY received_utc_ms ASC
+                    FROM agent_inbox WHERE drained = 0 AND ($conversation IS NULL OR conversation_id = $conversation)
+                    ORDER BY received_utc_ms ASC
                     """;
+                read.Parameters.AddWithValue("$conversation", (object?)conversationId ?? DBNull.Value);
                 using var reader = read.ExecuteReader();
                 while (reader.Read())
                 {
@@ -381,7 +399,8 @@ public sealed class AgentMessageStore : IDisposable
             if (rows.Count > 0)
             {
                 using var mark = _connection.CreateCommand();
-                mark.CommandText = "UPDATE agent_inbox SET drained = 1 WHERE drained = 0";
+                mark.CommandText = "UPDATE agent_inbox SET drained = 1 WHERE drained = 0 AND ($conversation IS NULL OR conversation_id = $conversation)";
+                mark.Parameters.AddWithValue("$conversation", (object?)conversationId ?? DBNull.Value);
                 mark.ExecuteNonQuery();
             }
 

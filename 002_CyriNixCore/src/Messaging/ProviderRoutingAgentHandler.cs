@@ -403,7 +403,7 @@ public sealed class ProviderRoutingAgentHandler : IProgressAwareInboundMessageHa
         return model is null
             ? new StaticAgentHandler("[agent error] No local model is available.")
             : new ToolWorkerAgentHandler(model.Provider, model.Model, _timeout, _settings.AgentCSharpEnabled && _csharpScripts is not null,
-                _jobs?.Describe(includeUnavailable: true)
+                _jobs?.Describe(includeLocalOnly: true)
                     .Where(j => j.Available && _jobs.Find(j.JobId)?.IsAllowedFor(
                         message.PeerDeviceId, _isLocalExecution?.Invoke(message.PeerDeviceId) == true) == true)
                     .Select(j => j.JobId)

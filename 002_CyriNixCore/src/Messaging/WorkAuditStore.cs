@@ -175,7 +175,7 @@ public sealed class WorkAuditStore : IDisposable
 
     /// <summary>
     /// Logs work this device sends to a peer, starting at Assigned. It returns Insert's outcome:
-    /// Recorded for a new id, AlreadyRecorded when the same id, direction and peer are still open,
+    /// Recorded for a new id, Duplicate when the same id, direction and peer are still open,
     /// and Conflict otherwise.
     /// </summary>
     public WorkRecordOutcome RecordOutboundWork(PairedPeer peer, SwarmWorkRequestBody request, SwarmWorkHandle handle, bool continueWithLocalAgent = false)
@@ -725,7 +725,7 @@ public sealed class WorkAuditStore : IDisposable
                     && !existing.IsTerminal
                     && existing.Direction == record.Direction
                     && string.Equals(existing.PeerDeviceId, record.PeerDeviceId, StringComparison.Ordinal)
-                    ? WorkRecordOutcome.AlreadyRecorded
+                    ? WorkRecordOutcome.Duplicate
                     : WorkRecordOutcome.Conflict;
             }
         }

@@ -337,7 +337,7 @@ public sealed class CyriNixHost : IAsyncDisposable
         Jobs = new JobCatalog(
             Path.Combine(options.DataDirectory, "jobs.json"),
             _loggerFactory.CreateLogger<JobCatalog>(),
-            beginningVersion: () => Settings.RepositoryUpdateTargets);
+            repositoryTargets: () => Settings.RepositoryUpdateTargets);
         // The requester check is an exact ordinal comparison with this device's id.
         CSharpScripts = new CSharpScriptLibrary(
             Path.Combine(options.DataDirectory, "csharp-scripts"),
@@ -397,11 +397,11 @@ public sealed class CyriNixHost : IAsyncDisposable
                 : Array.Empty<JobCapabilityDescriptor>(),
             csharpProvider: DescribeCSharpLane,
             updatesJobsProvider: () => _allowAgentExecution
-                ? Jobs.Describe(updatesOnly: true)
+                ? Jobs.Describe(includeLocalOnly: true)
                 : Array.Empty<JobCapabilityDescriptor>(),
             maintenanceProvider: Maintenance,
             jobsForPeerProvider: peerDeviceId => _allowAgentExecution
-                ? Jobs.Describe(peerDeviceId: peerDeviceId)
+                ? Jobs.Describe(forPeerDeviceId: peerDeviceId)
                 : Array.Empty<JobCapabilityDescriptor>());
         // Lets a paired peer change this device's name and bridge settings through callbacks into
         // this host.
