@@ -79,7 +79,7 @@ public sealed class PeerSettingsService
             peer.LastKnownHost!,
             peer.LastKnownDataPort,
             envelope,
-            awaitResponse: true,
+            waitForReply: true,
             // One request applies a small bounded set of settings. This is
             // deliberately longer than ordinary clipboard delivery because an
             // MCP toggle may rebind the local loopback transport, but it still

@@ -86,7 +86,7 @@ public sealed class RepositoryUpdateService
         var peer = _peers.Get(peerDeviceId) ?? throw new InvalidOperationException($"Not paired with {peerDeviceId}.");
         if (peer.LastKnownHost is null) throw new InvalidOperationException($"{peer.DisplayName} is not currently reachable.");
         var request = new RepositoryUpdateRequest { RequestId = Guid.NewGuid().ToString("N"), TargetId = targetId, Branch = branch.Trim(), ExpectedCommit = NormalizeCommit(expectedCommit) };
-        var response = await _client.SendAsync(peer.LastKnownHost, peer.LastKnownDataPort, SignedFor(peer, EnvelopeKind.RepositoryUpdateRequest, request), waitForResponse: true, TimeSpan.FromMinutes(2), ct).ConfigureAwait(false);
+        var response = await _client.SendAsync(peer.LastKnownHost, peer.LastKnownDataPort, SignedFor(peer, EnvelopeKind.RepositoryUpdateRequest, request), waitForReply: true, TimeSpan.FromMinutes(2), ct).ConfigureAwait(false);
         if (response is null || response.Kind != EnvelopeKind.RepositoryUpdateResult || !EnvelopeCodec.VerifyMac(response, peer.SharedSecret))
             return new RepositoryUpdateResult { RequestId = request.RequestId, Ok = false, Detail = "no-response" };
         var result = Deserialize<RepositoryUpdateResult>(response.Body);
