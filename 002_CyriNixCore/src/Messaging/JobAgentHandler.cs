@@ -10,6 +10,7 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
+using CyriNix.Core.FileTransfer;
 
 namespace CyriNix.Core.Messaging;
 
@@ -68,7 +69,8 @@ public sealed partial class JobAgentHandler(
             callerArguments[0] = script;
         }
 
-        var handoffName = SafeFolderName(request?.HandoffName) ?? SafeFolderName(job.Id) ?? "job";
+        // Named as FileTransferService names a handoff folder, so returned files land under the same name.
+        var handoffName = SafeFileNames.Sanitize(string.IsNullOrWhiteSpace(request?.HandoffName) ? job.Id : request.HandoffName);
         var outputDirectory = Path.Combine(handoffFolder, handoffName);
         Directory.CreateDirectory(outputDirectory);
         var logPath = Path.Combine(outputDirectory, "job.log");
@@ -233,14 +235,5 @@ public sealed partial class JobAgentHandler(
         {
             return 0;
         }
-    }
-
-    /// <summary>A handoff name usable as one folder name, or null when nothing usable is left.</summary>
-    private static string? SafeFolderName(string? name)
-    {
-        var invalid = Path.GetInvalidFileNameChars();
-        var cleaned = new string((name ?? string.Empty).Trim()
-            .Select(c => invalid.Contains(c) || c is '/' or '\\' ? '_' : c).ToArray()).Trim('.', ' ');
-        return cleaned.Length == 0 ? null : cleaned;
     }
 }
