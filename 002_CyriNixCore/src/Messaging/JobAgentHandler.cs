@@ -166,7 +166,8 @@ public sealed partial class JobAgentHandler(
                 catch (Exception ex) { logger.LogDebug(ex, "Could not stop job {Job}.", job.Id); }
             }
         }
-        await exit.WaitAsync(TimeSpan.FromSeconds(10), CancellationToken.None).ConfigureAwait(false);
+        // Lets the last output arrive; a left-over child holding the pipe open does not hold up the answer.
+        await Task.WhenAny(exit, Task.Delay(TimeSpan.FromSeconds(10), CancellationToken.None)).ConfigureAwait(false);
 
         var copied = new List<string>();
         var notes = new List<string>();
