@@ -256,8 +256,8 @@ internal static class DesktopTrayHandoff
         var decision = MaintenancePolicies.DecideTrayHandoff(
             context.Headless,
             context.Headless && WindowsSessions.IsOwnerSignedInToDesktop(),
-            context.HasActiveInboundWork,
-            context.HostUptime,
+            context.ActiveWork,
+            context.Uptime,
             lastAttempt,
             DateTimeOffset.UtcNow,
             manual);
