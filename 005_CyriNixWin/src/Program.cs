@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using CyriNix.Core.Licensing;
 using CyriNix.Core.Services;
 using CyriNix.Win;
-using CyriNix.Win.Models;
 using CyriNix.Win.Native;
 using CyriNix.Win.Services;
 using CyriNix.Win.Views;
