@@ -4,6 +4,7 @@ using System.Text.Json.Serialization;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using CyriNix.Core.Maintenance;
+using CyriNix.Core.RemoteControl;
 
 namespace CyriNix.Core.Services;
 
@@ -30,4 +31,10 @@ public sealed class CyriNixHostOptions
     /// Optional platform-specific device implementation supplied by the host.
     /// </summary>
     public IDevicePlatform? DevicePlatform { get; set; }
+
+    /// <summary>
+    /// Creates the desktop automation a remote-control run drives; null when the host supplies none,
+    /// and then this device refuses remote control.
+    /// </summary>
+    public Func<IDesktopAutomation>? DesktopAutomationFactory { get; set; }
 }
