@@ -138,4 +138,22 @@ public sealed class AgentProviderProfile
             PersistentSessionCommand = PersistentSessionCommand,
             UpdatedUtcMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
         };
+
+    /// <summary>Return a copy holding <paramref name="credential"/> in place of Credential; UpdatedUtcMs is kept.</summary>
+    public AgentProviderProfile WithCredential(string credential) =>
+        new()
+        {
+            Id = Id,
+            DisplayName = DisplayName,
+            Kind = Kind,
+            Endpoint = Endpoint,
+            Model = Model,
+            Credential = credential,
+            Command = Command,
+            WorkingDirectory = WorkingDirectory,
+            DefaultExecutionMode = DefaultExecutionMode,
+            VisibleLaunchTemplate = VisibleLaunchTemplate,
+            PersistentSessionCommand = PersistentSessionCommand,
+            UpdatedUtcMs = UpdatedUtcMs,
+        };
 }

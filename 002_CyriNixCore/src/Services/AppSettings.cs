@@ -582,8 +582,8 @@ public sealed class AppSettings
         }
         set
         {
-            var value = CyriNix.Core.Messaging.AgentExecutionModes.Normalize(value);
-            _store.SetSetting(KeyDefaultAgentExecutionMode, value == "default" ? "headless" : value);
+            var normalized = CyriNix.Core.Messaging.AgentExecutionModes.Normalize(value);
+            _store.SetSetting(KeyDefaultAgentExecutionMode, normalized == "default" ? "headless" : normalized);
             Changed?.Invoke();
         }
     }
