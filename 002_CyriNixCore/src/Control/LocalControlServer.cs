@@ -1517,7 +1517,7 @@ public sealed class LocalControlServer : IAsyncDisposable
 
         // A finished outgoing transfer with no known destination path gets a hint on how to find
         // where the file landed.
-        if (p.Direction == TransferDirection.Outgoing && p.IsTerminal && string.IsNullOrWhiteSpace(p.DestinationPath))
+        if (p.Direction == FileTransferDirection.Outgoing && p.IsTerminal && string.IsNullOrWhiteSpace(p.DestinationPath))
         {
             notes.Add("Outgoing transfers do not always know the peer destination path. For release handoffs, ask the peer to list its Agent Handoff or Downloads/CyriNix folder.");
         }

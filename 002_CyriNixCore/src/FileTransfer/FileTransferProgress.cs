@@ -55,5 +55,5 @@ public sealed class FileTransferProgress
     /// the UI can drop them from its "in progress" list.
     /// </summary>
     public bool IsTerminal => State is
-        FileTransferState.Sent or FileTransferState.Received or FileTransferState.Failed or FileTransferState.Cancelled;
+        FileTransferState.Completed or FileTransferState.Rejected or FileTransferState.Failed or FileTransferState.Canceled;
 }
