@@ -56,7 +56,7 @@ public enum EnvelopeKind
     SyncedRootAttachAck = 81,
     SyncedRootChange = 82,
     SyncedRootConfigure = 83,
-    SyncedRootReviewedChange = 84,
+    SyncedRootMappingChange = 84,
     SyncedRootReviewRequest = 85,
     SyncedRootReviewResponse = 86,
     PeerForget = 90,

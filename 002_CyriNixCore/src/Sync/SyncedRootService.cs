@@ -403,8 +403,8 @@ public sealed class SyncedRootService : IAsyncDisposable
             or EnvelopeKind.SyncedRootReviewRequest or EnvelopeKind.SyncedRootChange or EnvelopeKind.SyncedRootMappingChange)) return null;
         var peer = _peers.Get(envelope.SenderDeviceId);
         if (peer is null || !EnvelopeCodec.VerifyMac(envelope, peer.SharedSecret)) return null;
-        if (!_peers.RefreshExistingRoute(peer.DeviceId, peer.SharedSecret, lastKnownHost: null,
-            lastSeenUtc: DateTimeOffset.UtcNow)) return null;
+        if (!_peers.RefreshExistingRoute(peer.DeviceId, peer.SharedSecret, host: null,
+            authenticatedLastSeenUtc: DateTimeOffset.UtcNow)) return null;
         if (envelope.Kind == EnvelopeKind.SyncedRootReviewRequest)
         {
             var reply = await HandleReviewAsync(peer, envelope.Body, ct).ConfigureAwait(false);
@@ -1018,7 +1018,7 @@ public sealed class SyncedRootService : IAsyncDisposable
                 // A valid reply refreshes the peer's last-seen time; if the route cannot be
                 // refreshed, the status is left unchanged.
                 if (!_peers.RefreshExistingRoute(peer.DeviceId, peer.SharedSecret,
-                    lastKnownHost: null, lastSeenUtc: DateTimeOffset.UtcNow)) continue;
+                    host: null, authenticatedLastSeenUtc: DateTimeOffset.UtcNow)) continue;
                 // SetStatus does not let Connected replace an existing Conflict or Synced state.
                 SetStatus(root, peer, root.NeedsReview ? "Needs review" : "Connected",
                     ack.ResolvedFolder ?? body.SameFolderPath ?? "CyriNix sync folder");

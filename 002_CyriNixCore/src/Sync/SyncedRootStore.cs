@@ -28,6 +28,7 @@ CREATE TABLE IF NOT EXISTS synced_root_tombstones (
 CREATE TABLE IF NOT EXISTS synced_root_peer_status (
  root_id TEXT NOT NULL, peer_id TEXT NOT NULL, state TEXT NOT NULL, detail TEXT NOT NULL,
  PRIMARY KEY(root_id, peer_id));
+CREATE TABLE IF NOT EXISTS synced_root_removed (root_id TEXT PRIMARY KEY NOT NULL, removed_utc_ms INTEGER NOT NULL);
 """;
         command.ExecuteNonQuery();
         string[] migrations = [
@@ -116,6 +117,33 @@ destinations_json=excluded.destinations_json, owner_device_id=excluded.owner_dev
         }
     }
 
+
+    /// <summary>
+    /// Deletes the root with its file records, tombstones and statuses, and remembers its id so a
+    /// peer's later setup for it can be refused. Files on disk are left alone.
+    /// </summary>
+    public void RemoveRoot(string rootId, DateTimeOffset removedUtc)
+    {
+        lock (_gate)
+        {
+            using var command = _connection.CreateCommand();
+            command.CommandText = "DELETE FROM synced_roots WHERE root_id=$id; DELETE FROM synced_root_files WHERE root_id=$id; DELETE FROM synced_root_tombstones WHERE root_id=$id; DELETE FROM synced_root_peer_status WHERE root_id=$id; INSERT INTO synced_root_removed VALUES($id,$removed) ON CONFLICT(root_id) DO UPDATE SET removed_utc_ms=excluded.removed_utc_ms";
+            command.Parameters.AddWithValue("$id", rootId);
+            command.Parameters.AddWithValue("$removed", removedUtc.ToUnixTimeMilliseconds());
+            command.ExecuteNonQuery();
+        }
+    }
+
+    public bool IsRemoved(string rootId)
+    {
+        lock (_gate)
+        {
+            using var command = _connection.CreateCommand();
+            command.CommandText = "SELECT 1 FROM synced_root_removed WHERE root_id=$id";
+            command.Parameters.AddWithValue("$id", rootId);
+            return command.ExecuteScalar() is not null;
+        }
+    }
 
     public IReadOnlyList<SyncedRootFile> Files(string rootId)
     {
