@@ -508,7 +508,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             (env, remote, ct) => System.Threading.Tasks.Task.FromResult<CyriNixEnvelope?>(
                 Pairing.HandlePairingRequest(env, remote)),
             _loggerFactory.CreateLogger<LanListener>(),
-            statementReadTimeout: 30000);
+            idleReadTimeoutMs: 30000);
         // Order of the chain below: each handler returns null for envelopes it does not handle,
         // and the first non-null reply is sent back. Clipboard sync comes last and never replies.
         DataListener = new LanListener(
@@ -587,7 +587,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             _loggerFactory.CreateLogger<LanListener>(),
             // Transfer chunks and folder indexes can take a while to arrive: give the data port
             // twice the file-transfer stall timeout so a slow but progressing body is not dropped.
-            statementReadTimeout: (int)(FileTransferProtocol.StallTimeout.TotalMilliseconds * 2));
+            idleReadTimeoutMs: (int)(FileTransferProtocol.StallTimeout.TotalMilliseconds * 2));
 
         // The announcement is built on every broadcast. If a listener has not bound yet
         // (ActualPort is 0 or less), its configured port is advertised instead; StartAsync starts
