@@ -8,6 +8,7 @@
 using System.Net;
 using System.Security.Cryptography;
 using CyriNix.Core.FileTransfer;
+using CyriNix.Core.Messaging;
 using CyriNix.Core.Pairing;
 using CyriNix.Core.Protocol;
 using Microsoft.Extensions.Logging;
@@ -163,9 +164,13 @@ public class FileTransferTests
         var source = d.A.Write("patch.diff", Bytes(500));
 
         var done = await Finished(d.A.Files, d.A.Files.SendFileToHandoffAsync(d.B.Id, source, "build-42"));
+        // Work artifacts go back the same way.
+        var returned = await new FileTransferWorkArtifactReturner(d.A.Files).ReturnAsync(d.B.Id, source, "build-42", CancellationToken.None);
 
         Assert.Equal(FileTransferState.Completed, done.State);
         Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(d.B.Handoff, "build-42", "patch.diff")));
+        Assert.Equal((true, null), (returned.Succeeded, returned.Error));
+        Assert.True(File.Exists(Path.Combine(d.B.Handoff, "build-42", "patch (2).diff")));
     }
 
     [Fact]
@@ -306,5 +311,23 @@ public class FileTransferTests
         Assert.Equal((FileTransferState.Failed, "stalled"), (stalled.State, stalled.Error));
         Assert.Empty(d.A.Files.GetTransfers());
         d.B.Approver.Gate.SetResult(ServeApprovalDecision.Deny);
+    }
+
+    /// <summary>What SyncListService asks of the service (it waits for AppSettings to build): replace on change, delete on removal.</summary>
+    [Fact]
+    public async Task A_sync_list_file_replaces_the_peers_copy_on_change_and_its_deletion_removes_it()
+    {
+        await using var d = await Pair.StartAsync();
+        var note = d.A.Write("notes/sub/todo.txt", "one"u8.ToArray());
+        var copy = Path.Combine(d.B.Shared, "Sync", "notes", "sub", "todo.txt");
+        var list = Guid.NewGuid().ToString("N");
+
+        await Finished(d.A.Files, d.A.Files.SendSyncFileAsync(d.B.Id, note, list, "notes", "sub/todo.txt", CancellationToken.None));
+        File.WriteAllText(note, "two");
+        var changed = await Finished(d.A.Files, d.A.Files.SendSyncFileAsync(d.B.Id, note, list, "notes", "sub/todo.txt", CancellationToken.None));
+        Assert.Equal(("todo.txt", "two"), (changed.RemoteDestinationFileName, File.ReadAllText(copy)));
+
+        await d.A.Files.DeleteSyncFileAsync(d.B.Id, list, "notes", "sub/todo.txt", CancellationToken.None);
+        await Eventually(() => !File.Exists(copy));
     }
 }
