@@ -51,7 +51,7 @@ public sealed class FileTransferProgress
         : 0;
 
     /// <summary>
-    /// True once nothing further will change. Sent/Received/Failed/Cancelled are all finished;
+    /// True once nothing further will change. Completed/Rejected/Failed/Canceled are all finished;
     /// the UI can drop them from its "in progress" list.
     /// </summary>
     public bool IsTerminal => State is
