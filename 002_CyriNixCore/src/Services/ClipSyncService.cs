@@ -1164,7 +1164,7 @@ public sealed class ClipSyncService
             {
                 // dedupeTracking is passed as true for remote writes, so the monitor is told this
                 // write came from here; a failed write is logged and ingestion goes on.
-                await _monitor.SetClipboardAsync(enriched, dedupeTracking: true, ct).ConfigureAwait(false);
+                await _monitor.SetClipboardAsync(enriched, suppressLocalEcho: true, ct).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

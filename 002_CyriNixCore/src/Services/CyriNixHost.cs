@@ -269,7 +269,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             Peers,
             _lanClient,
             _loggerFactory.CreateLogger<ClipSyncService>(),
-            senderInfo: () => (LocalDeviceId, LocalDisplayName, LocalPlatform, DataListener.ActualPort),
+            localIdentity: () => (LocalDeviceId, LocalDisplayName, LocalPlatform, DataListener.ActualPort),
             assembler: Assembler,
             reachability: Reachability)
         {
