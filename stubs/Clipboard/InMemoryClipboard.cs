@@ -1,9 +1,10 @@
 /*
  * Stands in for the operating system's clipboard and the platform monitor that watches it (the
  * Windows WM_CLIPBOARDUPDATE listener, the macOS pasteboard poll), which these machines lack. The
- * clipboard lives in memory: a copy puts an item on it and, while the monitor runs, raises
- * LocalClipboardChanged as the platform monitors do; SetClipboardAsync puts an item there too and
- * raises the change only when the caller does not ask to suppress its own echo.
+ * clipboard lives in memory. A copy puts content on it; on every change the monitor, while it
+ * runs, reads the clipboard back into a new item stamped with this device and raises
+ * LocalClipboardChanged, as the platform monitors do. SetClipboardAsync puts an item there too,
+ * and is reported as a change only when the caller does not ask to suppress its own echo.
  */
 using System.Text;
 using CyriNix.Core.Abstractions;
@@ -24,35 +25,50 @@ public sealed class InMemoryClipboard(Func<(string Id, string Name)> localIdenti
 
     public Task StopAsync(CancellationToken ct) { _running = false; return Task.CompletedTask; }
 
-    /// <summary>The user copies text on this device; the item is built as the Windows monitor reads it.</summary>
+    /// <summary>The user copies text on this device; returns the item the monitor reads back.</summary>
     public ClipboardItem CopyText(string text)
     {
-        var (id, name) = localIdentity();
-        var item = new ClipboardItem
+        Current = new ClipboardItem
         {
-            OriginDeviceId = id,
-            OriginDeviceName = name,
             Kind = ClipboardKind.Text,
             Text = text,
             Preview = ClipboardItem.BuildTextPreview(text),
             SizeBytes = Encoding.UTF8.GetByteCount(text),
         };
-        Put(item, raise: true);
-        return item;
+        return Changed();
     }
 
     public Task SetClipboardAsync(ClipboardItem item, bool suppressLocalEcho, CancellationToken ct)
     {
-        Put(item, raise: !suppressLocalEcho);
+        Current = item;
+        if (!suppressLocalEcho)
+        {
+            Changed();
+        }
         return Task.CompletedTask;
     }
 
-    private void Put(ClipboardItem item, bool raise)
+    private ClipboardItem Changed()
     {
-        Current = item;
-        if (raise && _running)
+        var (id, name) = localIdentity();
+        var held = Current!;
+        var item = new ClipboardItem
+        {
+            OriginDeviceId = id,
+            OriginDeviceName = name,
+            Kind = held.Kind,
+            Text = held.Text,
+            Html = held.Html,
+            Bytes = held.Bytes,
+            Files = held.Files,
+            FileName = held.FileName,
+            Preview = held.Preview,
+            SizeBytes = held.SizeBytes,
+        };
+        if (_running)
         {
             LocalClipboardChanged?.Invoke(item);
         }
+        return item;
     }
 }
