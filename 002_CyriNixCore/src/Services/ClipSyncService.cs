@@ -1162,7 +1162,7 @@ public sealed class ClipSyncService
         {
             try
             {
-                // dedupeTracking is passed as true for remote writes, so the monitor is told this
+                // suppressLocalEcho is passed as true for remote writes, so the monitor is told this
                 // write came from here; a failed write is logged and ingestion goes on.
                 await _monitor.SetClipboardAsync(enriched, suppressLocalEcho: true, ct).ConfigureAwait(false);
             }
