@@ -1,15 +1,17 @@
 /*
  * The agent lane between two paired devices on loopback, wired as CyriNixHost wires it: each
  * device has its own data directory with peers.db, work-audit.db and agent-lane.db, a LanClient,
- * an AgentMessagingService, and a LanListener that hands envelopes to it. B's inbound handler
- * stands in for the provider router the host installs: job orders take the router's job lane
- * (JobCatalog.Find, then JobAgentHandler), other orders run the test's own worker.
+ * a FileTransferService and an AgentMessagingService, and a LanListener that hands envelopes to
+ * them. B's inbound handler stands in for the provider router the host installs: job orders take
+ * the router's job lane (JobCatalog.Find, then JobAgentHandler returning artifacts through
+ * FileTransferWorkArtifactReturner), other orders run the test's own worker.
  */
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text.Json;
+using CyriNix.Core.FileTransfer;
 using CyriNix.Core.Messaging;
 using CyriNix.Core.Pairing;
 using CyriNix.Core.Protocol;
@@ -160,9 +162,9 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
     }
 
     [Fact]
-    public async Task A_job_runs_on_B_for_an_allowed_peer_writes_job_log_and_collects_its_artifacts()
+    public async Task A_job_runs_on_B_for_an_allowed_peer_writes_job_log_and_returns_its_artifacts()
     {
-        var handle = f.A.Messaging.AssignWork(f.B.Id, Job("report", ["make", "world"], "report-run"));
+        var handle = f.A.Messaging.AssignWork(f.B.Id, Job("report", ["make", "world"], "report-run", returnArtifacts: true));
         var record = await Finished(f.A, handle.WorkId);
         Assert.Equal("Completed", record.Status);
         Assert.Contains("hello world", record.LastReplyText);
@@ -170,6 +172,8 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
         Assert.Contains("hello world", File.ReadAllText(Path.Combine(folder, "job.log")));
         Assert.Equal("world\n", File.ReadAllText(Path.Combine(folder, "result.txt")));
         Assert.Equal(new[] { Path.Combine(folder, "result.txt"), Path.Combine(folder, "extra.txt") }, record.Artifacts);
+        Assert.Equal("world\n", File.ReadAllText(Path.Combine(f.A.Handoff, "report-run", "result.txt")));
+        Assert.Equal("extra\n", File.ReadAllText(Path.Combine(f.A.Handoff, "report-run", "extra.txt")));
     }
 
     [Fact]
@@ -206,7 +210,8 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
         Assert.Equal(("Completed", "Failed"), (f.B.Audit.Get(job.WorkId)!.Status, f.B.Audit.Get(chat.WorkId)!.Status));
     }
 
-    private static SwarmWorkRequestBody Job(string id, string[] arguments, string? handoffName = null, bool resume = false) => new()
+    private static SwarmWorkRequestBody Job(string id, string[] arguments, string? handoffName = null, bool resume = false,
+        bool returnArtifacts = false) => new()
     {
         Title = "Run " + id,
         Goal = "Run " + id,
@@ -214,7 +219,8 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
         RequestedJobId = id,
         JobArguments = arguments,
         HandoffName = handoffName,
-        ResumeAfterRestart = resume
+        ResumeAfterRestart = resume,
+        ReturnArtifactsToRequester = returnArtifacts
     };
 
     private static async Task<WorkAuditRecord> Finished(Device device, string workId, string? status = null)
@@ -255,8 +261,8 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
             var job = device.Jobs.Find(request.RequestedJobId!);
             return job is null
                 ? Task.FromResult($"[agent error] Job '{request.RequestedJobId}' is not advertised on this computer.")
-                : new JobAgentHandler(job, device.Handoff, NullLogger<JobAgentHandler>.Instance, null,
-                    id => id == device.Id).HandleAsync(message, progress, ct);
+                : new JobAgentHandler(job, device.Handoff, NullLogger<JobAgentHandler>.Instance,
+                    new FileTransferWorkArtifactReturner(device.Files), id => id == device.Id).HandleAsync(message, progress, ct);
         }
     }
 
@@ -304,6 +310,8 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
             Audit = new WorkAuditStore(Path.Combine(Dir, "work-audit.db"));
             Store = new AgentMessageStore(Path.Combine(Dir, "agent-lane.db"));
             Jobs = new JobCatalog(Path.Combine(Dir, "jobs.json"), NullLogger.Instance);
+            Files = new FileTransferService(Peers, Client, NullLoggerFactory.Instance, new SharedFolderPolicy(() => [Handoff]),
+                new DenyAllFileTransferApprover(), () => (Id, Name), () => Dir, () => Handoff, () => Dir);
             Lane = new Lane(this);
             Messaging = NewService();
         }
@@ -316,6 +324,7 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
         public WorkAuditStore Audit { get; }
         public AgentMessageStore Store { get; }
         public JobCatalog Jobs { get; }
+        public FileTransferService Files { get; }
         public Lane Lane { get; }
         public LanClient Client { get; } = new(NullLogger<LanClient>.Instance);
         public AgentMessagingService Messaging { get; private set; }
@@ -332,7 +341,8 @@ public sealed class AgentLaneTests(AgentLaneTests.Fixture f) : IClassFixture<Age
 
         public async Task ListenAsync(int port)
         {
-            _listener = new LanListener(port, (env, remote, ct) => Messaging.HandleEnvelopeAsync(env, remote, ct),
+            _listener = new LanListener(port, async (env, remote, ct) =>
+                    await Files.HandleEnvelopeAsync(env, remote, ct) ?? await Messaging.HandleEnvelopeAsync(env, remote, ct),
                 NullLogger<LanListener>.Instance, bindAddress: IPAddress.Loopback);
             await _listener.StartAsync(default);
             Port = _listener.ActualPort;
