@@ -211,7 +211,7 @@ public sealed class AgentSubscriptionService
     /// reused and a stale one is refreshed.
     /// </summary>
     public async Task<IReadOnlyList<AgentSubscriptionStatus>> CheckAllAsync(
-        bool force,
+        bool force = false,
         CancellationToken ct = default)
     {
         // Sequential on purpose: probing several CLIs at once would start their processes
