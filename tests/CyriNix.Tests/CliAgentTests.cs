@@ -1,0 +1,119 @@
+/*
+ * Command-line agents, vendor CLI subscriptions and persistent Codex sessions, run against the VendorCli
+ * stand-in (stubs/VendorCli) through wrapper scripts named like the real CLIs. Each test has its own
+ * folder: bin/ for the scripts, state/ for the stand-in's sign-ins and call log, and the peers.db the
+ * settings live in.
+ */
+using System.Text.Json;
+using CyriNix.Core.Messaging;
+using CyriNix.Core.Pairing;
+using CyriNix.Core.Services;
+using Microsoft.Extensions.Logging.Abstractions;
+using SwarmCore.LlmRouting.Services;
+using Xunit;
+
+namespace CyriNix.Tests;
+
+public class CliAgentTests : IDisposable
+{
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+    private readonly string _root = Directory.CreateTempSubdirectory("cyrinix-cli-").FullName;
+    private readonly PairedPeerStore _store;
+    private readonly AppSettings _settings;
+
+    public CliAgentTests()
+    {
+        Directory.CreateDirectory(Path.Combine(_root, "bin"));
+        _store = new PairedPeerStore(Path.Combine(_root, "peers.db"));
+        _settings = new AppSettings(_store, Path.Combine(_root, "Shared")) { AgentBridgeEnabled = true };
+    }
+
+    public void Dispose()
+    {
+        _store.Dispose();
+        Directory.Delete(_root, true);
+    }
+
+    private string State(string file) => Path.Combine(_root, "state", file);
+
+    /// <summary>Writes bin/NAME running the stand-in as NAME, signed in until now + <paramref name="signedInFor"/> (none: signed out).</summary>
+    private string Cli(string name, TimeSpan? signedInFor = null)
+    {
+        Directory.CreateDirectory(State(string.Empty));
+        if (signedInFor is { } span)
+            File.WriteAllText(State(name + ".signin"), DateTimeOffset.UtcNow.Add(span).ToString("O"));
+        return Script(name, $"VENDOR_CLI_HOME='{State(string.Empty)}' exec '{Dotnet}' '{Path.Combine(AppContext.BaseDirectory, "VendorCli.dll")}' {name} \"$@\"");
+    }
+
+    private string Script(string name, string body)
+    {
+        var path = Path.Combine(_root, "bin", name);
+        File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+        File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        return path;
+    }
+
+    private static string Dotnet => Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+
+    /// <summary>The arguments the stand-in was last launched with as <paramref name="cli"/>.</summary>
+    private string[] LastCall(string cli) =>
+        JsonSerializer.Deserialize<string[]>(File.ReadLines(State(cli + ".calls")).Last())!;
+
+    private void Profile(string id, string command, string model = "", string? persistent = null) =>
+        _settings.UpsertAgentProviderProfile(new AgentProviderProfile
+        {
+            Id = id, DisplayName = id, Kind = "command-line", Command = command, Model = model,
+            PersistentSessionCommand = persistent ?? string.Empty, WorkingDirectory = _root,
+        });
+
+    private static InboundAgentMessage Work(string goal, string? provider = null, string? mode = null) => new()
+    {
+        PeerDeviceId = "dev-a", PeerDisplayName = "Desk", MessageId = Guid.NewGuid().ToString("N"), ConversationId = "c1",
+        Kind = "swarm.work.v1",
+        Text = JsonSerializer.Serialize(new SwarmWorkRequestBody
+        {
+            WorkId = "w-" + goal.Length, Goal = goal, RequestedProviderId = provider, ExecutionMode = mode,
+        }),
+    };
+
+    [Fact]
+    public async Task Command_line_profile_runs_its_command_with_the_prompt_and_work_environment_but_no_api_keys()
+    {
+        Environment.SetEnvironmentVariable("GROK_API_KEY", "sk-must-not-reach-the-agent");
+        var agent = Script("agent", """
+            printf 'work=%s peer=%s key=%s\n' "$CYRINIX_WORK_ID" "$CYRINIX_PEER_DISPLAY_NAME" "${GROK_API_KEY:-none}"
+            printf '%s\n' "$1" | grep -A1 '^Goal:'
+            """);
+
+        var reply = await new CommandLineAgentHandler(agent, _root, Timeout, NullLogger.Instance).HandleAsync(Work("tidy the notes"), default);
+
+        Assert.Equal("work=w-14 peer=Desk key=none\nGoal:\ntidy the notes", reply);
+    }
+
+    [Fact]
+    public async Task Subscription_check_reports_ready_sign_in_required_and_not_installed_and_sign_in_makes_it_ready()
+    {
+        Profile("claude", Cli("claude", TimeSpan.FromDays(1)) + " -p");
+        Profile("codex", Cli("codex", TimeSpan.FromDays(-1)) + " exec");
+        Profile("gemini-cli", Cli("agy"));
+        Profile("grok-cli", Path.Combine(_root, "bin", "grok"));
+        var subscriptions = new AgentSubscriptionService(_settings, NullLoggerFactory.Instance);
+        var signInNeeded = new List<string>();
+        subscriptions.SignInNeeded += status => signInNeeded.Add(status.Subscription.ProfileId);
+
+        var stages = (await subscriptions.CheckAllAsync()).ToDictionary(s => s.Subscription.ProfileId, s => s.Stage);
+
+        Assert.Equal(SubscriptionCliStage.Ready, stages["claude"]);
+        Assert.Equal(SubscriptionCliStage.SignInRequired, stages["codex"]);
+        Assert.Equal(SubscriptionCliStage.SignInRequired, stages["gemini-cli"]);
+        Assert.Equal(SubscriptionCliStage.NotInstalled, stages["grok-cli"]);
+        Assert.Equal(["codex", "gemini-cli"], signInNeeded);
+
+        // Sign-in runs agy's own login; the watch sees it become Ready.
+        var ready = new TaskCompletionSource<AgentSubscriptionStatus>(TaskCreationOptions.RunContinuationsAsynchronously);
+        subscriptions.Changed += status => { if (status.IsReady) ready.TrySetResult(status); };
+        Assert.True(await subscriptions.StartSignInAsync(AgentSubscriptionService.Find("agy")!));
+        Assert.Equal("gemini-cli", (await ready.Task.WaitAsync(Timeout)).Subscription.ProfileId);
+        Assert.Contains("""["auth","login"]""", File.ReadLines(State("agy.calls")));
+    }
+}
