@@ -53,7 +53,7 @@ switch (cli)
     case "codex" when rest.FirstOrDefault() == "exec" && rest.Count > 1:
         prompt = rest[^1];
         break;
-    case "claude" when rest.Contains("--print"):
+    case "claude" when rest.Contains("--print") || rest.Contains("-p"):
         prompt = Console.In.ReadToEnd();
         break;
     case "gemini" when Option("--prompt") is { } text:

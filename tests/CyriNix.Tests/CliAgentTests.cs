@@ -90,6 +90,23 @@ public class CliAgentTests : IDisposable
         Assert.Equal("work=w-14 peer=Desk key=none\nGoal:\ntidy the notes", reply);
     }
 
+    [Theory]
+    [InlineData("claude", "claude", " -p", "claude-code:opus", "ClaudeCode", "--dangerously-skip-permissions", "claude (opus)")]
+    [InlineData("gemini", "gemini", "", "gemini-cli:gemini-2.5-pro", "GeminiCli", "--approval-mode=yolo", "gemini (gemini-2.5-pro)")]
+    [InlineData("agy", "gemini-cli", "", "gemini-cli:default", "GeminiCli", "stream-json", "agy")]
+    [InlineData("grok", "grok-cli", "", "grok-cli:grok-4", "GrokCli", "--always-approve", "grok (grok-4)")]
+    public async Task Subscription_profile_runs_its_cli_with_the_handlers_arguments_and_returns_the_parsed_answer(
+        string cli, string profileId, string arguments, string model, string provider, string expectedArgument, string answeredBy)
+    {
+        var command = Cli(cli, TimeSpan.FromDays(1)) + arguments;
+
+        var reply = await new SubscriptionCliAgentHandler(provider, command, model, _root, Timeout, NullLoggerFactory.Instance)
+            .HandleAsync(Work("summarise the log"), default);
+
+        Assert.Equal($"{answeredBy} did: summarise the log", reply);
+        Assert.Contains(expectedArgument, LastCall(cli));
+    }
+
     [Fact]
     public async Task Subscription_check_reports_ready_sign_in_required_and_not_installed_and_sign_in_makes_it_ready()
     {
