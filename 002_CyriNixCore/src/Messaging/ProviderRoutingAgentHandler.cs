@@ -356,7 +356,7 @@ public sealed class ProviderRoutingAgentHandler : IProgressAwareInboundMessageHa
                     _timeout,
                     _loggerFactory.CreateLogger<CommandLineAgentHandler>(),
                     repairExecutable: failed => _providerManager.RepairExecutable(profile.Id, failed),
-                    mcpArguments: CodexMcpArguments(profile.Command)),
+                    leadingArguments: CodexMcpArguments(profile.Command)),
             "command-line" when subscriptionCli is not null =>
                 new SubscriptionCliAgentHandler(subscriptionCli, profile.Command, profile.Model,
                     ResolveWorkingDirectory(profile), _timeout, _loggerFactory,
@@ -451,7 +451,7 @@ public sealed class ProviderRoutingAgentHandler : IProgressAwareInboundMessageHa
                 _loggerFactory.CreateLogger<CodexAppServerAgentHandler>(),
                 repairExecutable: failed => _providerManager.RepairExecutable(profile.Id, failed),
                 profile.Model,
-                mcpArguments: CodexMcpArguments(sessionCommand));
+                leadingArguments: CodexMcpArguments(sessionCommand));
             _persistentHandlers[profile.Id] = new PersistentHandlerEntry(signature, created);
             return created;
         }

@@ -387,20 +387,20 @@ public sealed class CyriNixHost : IAsyncDisposable
             Peers,
             _lanClient,
             AgentProviders,
-            localInfo: () => (LocalDeviceId, LocalDisplayName, LocalPlatform),
-            bridgeEnabled: () => Settings.AgentBridgeEnabled && _allowAgentExecution,
+            localIdentity: () => (LocalDeviceId, LocalDisplayName, LocalPlatform),
+            agentBridgeEnabled: () => Settings.AgentBridgeEnabled && _allowAgentExecution,
             defaultProviderId: () => Settings.DefaultAgentProviderId,
             defaultExecutionMode: () => Settings.DefaultAgentExecutionMode,
             loggerFactory.CreateLogger<AgentCapabilityService>(),
-            jobsProvider: () => _allowAgentExecution
+            jobs: () => _allowAgentExecution
                 ? Jobs.Describe()
                 : Array.Empty<JobCapabilityDescriptor>(),
-            csharpProvider: DescribeCSharpLane,
-            updatesJobsProvider: () => _allowAgentExecution
+            csharp: DescribeCSharpLane,
+            localJobs: () => _allowAgentExecution
                 ? Jobs.Describe(includeLocalOnly: true)
                 : Array.Empty<JobCapabilityDescriptor>(),
-            maintenanceProvider: Maintenance,
-            jobsForPeerProvider: peerDeviceId => _allowAgentExecution
+            maintenance: Maintenance,
+            jobsForPeer: peerDeviceId => _allowAgentExecution
                 ? Jobs.Describe(forPeerDeviceId: peerDeviceId)
                 : Array.Empty<JobCapabilityDescriptor>());
         // Lets a paired peer change this device's name and bridge settings through callbacks into
@@ -463,13 +463,13 @@ public sealed class CyriNixHost : IAsyncDisposable
                 Jobs,
                 () => Settings.AgentHandoffFolder,
                 CSharpScripts,
-                trustResolver: IsPeerTrustedForCSharpWrites,
-                fileReturner: new FileTransferWorkArtifactReturner(FileTransfer),
-                isLocalDevice: peerId => string.Equals(peerId, LocalDeviceId, StringComparison.Ordinal),
+                isPeerTrusted: IsPeerTrustedForCSharpWrites,
+                artifactReturner: new FileTransferWorkArtifactReturner(FileTransfer),
+                isLocalExecution: peerId => string.Equals(peerId, LocalDeviceId, StringComparison.Ordinal),
                 maintenance: Maintenance,
                 subscriptions: Subscriptions,
-                agentHealth: AgentHealth,
-                mcpServerProvider: () => AgentMcpServerProvider());
+                health: AgentHealth,
+                mcpServer: () => AgentMcpServerProvider());
             // Follow-up work that Messaging dispatches runs through AssignLocalWork, which repeats
             // the permission check.
             Messaging.ContinuationDispatcher = AssignLocalWork;
