@@ -1,12 +1,13 @@
 /*
- * The C# lane as the provider router calls it: a CSharpAgentHandler over the device's CSharpScriptLibrary and
- * Agent Handoff folder, with the runner found by CSharpAgentHandler.LocateRunner (the CyriNix.Mcp program the
- * build places beside the tests) and "trusted" the only peer marked 'Always allow'. What the handler adds to the
- * runner: the tier by trust, saved scripts, progress notes, staged artifacts, timeouts and the reply.
+ * The C# lane through the provider router as CyriNixHost wires it: settings, the device's CSharpScriptLibrary and
+ * Agent Handoff folder, and "trusted" the only peer marked 'Always allow'; the router's CSharpAgentHandler finds the
+ * runner with LocateRunner (the CyriNix.Mcp program the build places beside the tests). What the lane adds to the
+ * runner: the settings switch, the tier by trust, saved scripts, progress notes, staged artifacts, timeouts, the reply.
  */
 using System.Diagnostics;
 using System.Text.Json;
 using CyriNix.Core.Messaging;
+using CyriNix.Core.Pairing;
 using CyriNix.Core.Services;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -18,17 +19,31 @@ public sealed class CSharpLaneTests : IDisposable
     private readonly string _root = Directory.CreateTempSubdirectory("cyrinix-csharp-lane-").FullName;
     private readonly List<(string Note, IReadOnlyList<string>? Artifacts)> _reports = [];
     private readonly CSharpScriptLibrary _scripts;
+    private readonly PairedPeerStore _store;
+    private readonly AppSettings _settings;
+    private readonly ProviderRoutingAgentHandler _router;
 
-    public CSharpLaneTests() => _scripts = new(Path.Combine(_root, "csharp-scripts"), NullLogger<CSharpScriptLibrary>.Instance);
+    public CSharpLaneTests()
+    {
+        _scripts = new(Path.Combine(_root, "csharp-scripts"), NullLogger<CSharpScriptLibrary>.Instance);
+        _store = new PairedPeerStore(Path.Combine(_root, "peers.db"));
+        _settings = new AppSettings(_store, Path.Combine(_root, "Shared"));
+        _router = new ProviderRoutingAgentHandler(_settings, new LocalAgentProviderManager(_settings, NullLogger<LocalAgentProviderManager>.Instance),
+            TimeSpan.FromMinutes(1), NullLoggerFactory.Instance, handoffFolder: () => Handoff, csharpScripts: _scripts,
+            isPeerTrusted: id => id == "trusted");
+    }
 
-    public void Dispose() => Directory.Delete(_root, true);
+    public void Dispose()
+    {
+        _router.Dispose();
+        _store.Dispose();
+        Directory.Delete(_root, true);
+    }
 
     private string Handoff => Path.Combine(_root, "Agent Handoff");
 
-    private Task<string> RunAsync(SwarmWorkRequestBody work, string peer = "paired", Func<string?>? runner = null) =>
-        new CSharpAgentHandler(_scripts, Handoff, runnerLocator: runner ?? CSharpAgentHandler.LocateRunner,
-                isPeerTrusted: id => id == "trusted", NullLogger<CSharpAgentHandler>.Instance)
-            .HandleAsync(new InboundAgentMessage
+    private Task<string> RunAsync(SwarmWorkRequestBody work, string peer = "paired") =>
+        _router.HandleAsync(new InboundAgentMessage
             {
                 PeerDeviceId = peer, PeerDisplayName = peer, MessageId = Guid.NewGuid().ToString("N"), ConversationId = "c",
                 Kind = "swarm.work.v1", Text = JsonSerializer.Serialize(work),
@@ -76,8 +91,15 @@ public sealed class CSharpLaneTests : IDisposable
         Assert.StartsWith("[agent error] No C# script named 'nope'", await RunAsync(new SwarmWorkRequestBody { CSharpScript = "nope" }));
         Assert.StartsWith("[agent error] 'Bad Name' is not a valid C# script name",
             await RunAsync(new SwarmWorkRequestBody { CSharpSource = "return 0;", CSharpSaveAs = "Bad Name" }));
-        Assert.StartsWith("[agent error] The C# runner (CyriNix.Mcp) was not found",
-            await RunAsync(new SwarmWorkRequestBody { CSharpScript = "greet" }, runner: () => null));
+    }
+
+    [Fact]
+    public async Task With_csharp_turned_off_in_settings_the_order_is_refused_with_the_settings_hint()
+    {
+        _settings.AgentCSharpEnabled = false;
+        Assert.StartsWith("[agent error] This computer does not run C# for paired devices (Settings →",
+            await RunAsync(new SwarmWorkRequestBody { CSharpSource = "Console.WriteLine(1);" }));
+        Assert.Empty(Directory.GetFileSystemEntries(_root, "Agent Handoff"));
     }
 
     [Theory]
