@@ -44,13 +44,14 @@ if (command is "login" or "auth login")
     return 0;
 }
 
-if (cli == "codex" && rest.FirstOrDefault() == "app-server")
+// Codex takes `-c key=value` overrides before its subcommand.
+if (cli == "codex" && rest.Contains("app-server"))
     return AppServer();
 
 string prompt;
 switch (cli)
 {
-    case "codex" when rest.FirstOrDefault() == "exec" && rest.Count > 1:
+    case "codex" when rest.Contains("exec") && rest[^1] != "exec":
         prompt = rest[^1];
         break;
     case "claude" when rest.Contains("--print") || rest.Contains("-p"):
