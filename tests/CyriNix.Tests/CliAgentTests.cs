@@ -1,9 +1,10 @@
 /*
- * Command-line agents, vendor CLI subscriptions and persistent Codex sessions, run against the VendorCli
- * stand-in (stubs/VendorCli) through wrapper scripts named like the real CLIs. Each test has its own
- * folder: bin/ for the scripts, state/ for the stand-in's sign-ins and call log, and the peers.db the
- * settings live in.
+ * Command-line agents, vendor CLI subscriptions and persistent Codex sessions, run through the provider
+ * router wired as CyriNixHost wires it, against the VendorCli stand-in (stubs/VendorCli) launched by
+ * wrapper scripts named like the real CLIs. Each test has its own folder: bin/ for the scripts, state/
+ * for the stand-in's sign-ins and call log, and the peers.db the settings live in.
  */
+using System.Text.RegularExpressions;
 using System.Text.Json;
 using CyriNix.Core.Messaging;
 using CyriNix.Core.Pairing;
@@ -20,16 +21,29 @@ public class CliAgentTests : IDisposable
     private readonly string _root = Directory.CreateTempSubdirectory("cyrinix-cli-").FullName;
     private readonly PairedPeerStore _store;
     private readonly AppSettings _settings;
+    private readonly AgentSubscriptionService _subscriptions;
+    private readonly AgentProviderHealth _health = new();
+    private readonly ProviderRoutingAgentHandler _router;
 
     public CliAgentTests()
     {
         Directory.CreateDirectory(Path.Combine(_root, "bin"));
         _store = new PairedPeerStore(Path.Combine(_root, "peers.db"));
         _settings = new AppSettings(_store, Path.Combine(_root, "Shared")) { AgentBridgeEnabled = true };
+        _subscriptions = new AgentSubscriptionService(_settings, NullLoggerFactory.Instance);
+        _router = new ProviderRoutingAgentHandler(
+            _settings,
+            new LocalAgentProviderManager(_settings, NullLogger<LocalAgentProviderManager>.Instance, subscriptions: _subscriptions),
+            Timeout,
+            NullLoggerFactory.Instance,
+            handoffFolder: () => _root,
+            subscriptions: _subscriptions,
+            health: _health);
     }
 
     public void Dispose()
     {
+        _router.Dispose();
         _store.Dispose();
         Directory.Delete(_root, true);
     }
@@ -66,6 +80,9 @@ public class CliAgentTests : IDisposable
             PersistentSessionCommand = persistent ?? string.Empty, WorkingDirectory = _root,
         });
 
+    private Task<string> Run(string goal, string? provider = null, string? mode = null) =>
+        _router.HandleAsync(Work(goal, provider, mode), default);
+
     private static InboundAgentMessage Work(string goal, string? provider = null, string? mode = null) => new()
     {
         PeerDeviceId = "dev-a", PeerDisplayName = "Desk", MessageId = Guid.NewGuid().ToString("N"), ConversationId = "c1",
@@ -85,26 +102,66 @@ public class CliAgentTests : IDisposable
             printf '%s\n' "$1" | grep -A1 '^Goal:'
             """);
 
-        var reply = await new CommandLineAgentHandler(agent, _root, Timeout, NullLogger.Instance).HandleAsync(Work("tidy the notes"), default);
+        Profile("agent", agent);
 
-        Assert.Equal("work=w-14 peer=Desk key=none\nGoal:\ntidy the notes", reply);
+        Assert.Equal("work=w-14 peer=Desk key=none\nGoal:\ntidy the notes", await Run("tidy the notes", "agent"));
+    }
+
+    [Fact]
+    public async Task Command_that_cannot_start_gives_the_launch_failure_reply_and_is_reported()
+    {
+        var missing = Path.Combine(_root, "gone", "gone-agent");
+        Profile("broken", missing);
+
+        Assert.StartsWith("[agent could not start:", await Run("anything", "broken"));
+        Assert.Equal("broken", Assert.Single(_health.Issues).ProfileId);
     }
 
     [Theory]
-    [InlineData("claude", "claude", " -p", "claude-code:opus", "ClaudeCode", "--dangerously-skip-permissions", "claude (opus)")]
-    [InlineData("gemini", "gemini", "", "gemini-cli:gemini-2.5-pro", "GeminiCli", "--approval-mode=yolo", "gemini (gemini-2.5-pro)")]
-    [InlineData("agy", "gemini-cli", "", "gemini-cli:default", "GeminiCli", "stream-json", "agy")]
-    [InlineData("grok", "grok-cli", "", "grok-cli:grok-4", "GrokCli", "--always-approve", "grok (grok-4)")]
+    [InlineData("claude", "claude", " -p", "claude-code:opus", "--dangerously-skip-permissions", "claude (opus)")]
+    [InlineData("gemini", "gemini", "", "gemini-cli:gemini-2.5-pro", "--approval-mode=yolo", "gemini (gemini-2.5-pro)")]
+    [InlineData("agy", "gemini-cli", "", "gemini-cli:default", "stream-json", "agy")]
+    [InlineData("grok", "grok-cli", "", "grok-cli:grok-4", "--always-approve", "grok (grok-4)")]
     public async Task Subscription_profile_runs_its_cli_with_the_handlers_arguments_and_returns_the_parsed_answer(
-        string cli, string profileId, string arguments, string model, string provider, string expectedArgument, string answeredBy)
+        string cli, string profileId, string arguments, string model, string expectedArgument, string answeredBy)
     {
-        var command = Cli(cli, TimeSpan.FromDays(1)) + arguments;
+        Profile(profileId, Cli(cli, TimeSpan.FromDays(1)) + arguments, model);
 
-        var reply = await new SubscriptionCliAgentHandler(provider, command, model, _root, Timeout, NullLoggerFactory.Instance)
-            .HandleAsync(Work("summarise the log"), default);
-
-        Assert.Equal($"{answeredBy} did: summarise the log", reply);
+        Assert.Equal($"{answeredBy} did: summarise the log", await Run("summarise the log", profileId));
         Assert.Contains(expectedArgument, LastCall(cli));
+    }
+
+    [Fact]
+    public async Task Expired_sign_in_is_reported_and_the_automatic_choice_moves_on()
+    {
+        Profile("claude", Cli("claude", TimeSpan.FromHours(-1)) + " -p", "claude-code:default");
+        Profile("grok-cli", Cli("grok", TimeSpan.FromDays(1)), "grok-cli:default");
+        var signInNeeded = new List<string>();
+        _subscriptions.SignInNeeded += status => signInNeeded.Add(status.Subscription.ProfileId);
+
+        var reply = await Run("rename the files");
+
+        Assert.StartsWith("grok did: rename the files\n\nNote: Claude needs to be signed in again", reply);
+        Assert.Equal(["claude"], signInNeeded);
+    }
+
+    [Fact]
+    public async Task Persistent_codex_keeps_one_app_server_thread_and_refuses_without_unattended_permissions()
+    {
+        var codex = Cli("codex", TimeSpan.FromDays(1));
+        Profile("codex", codex + " exec", "codex-cli:default", codex + " app-server");
+
+        var first = Regex.Match(await Run("first step", "codex", "persistent"), @"^\[thread (\w+) turn (\d)\] codex \(gpt-5.3-codex\) did: first step$");
+        var second = Regex.Match(await Run("second step", "codex", "persistent"), @"^\[thread (\w+) turn (\d)\] codex \(gpt-5.3-codex\) did: second step$");
+
+        Assert.True(first.Success && second.Success);
+        Assert.Equal(first.Groups[1].Value, second.Groups[1].Value);
+        Assert.Equal(("1", "2"), (first.Groups[2].Value, second.Groups[2].Value));
+
+        // A managed requirement pins a read-only sandbox: the handler starts no task.
+        Profile("codex-managed", codex + " exec", "codex-cli:default", codex + " app-server -c sandbox_mode=read-only");
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => Run("third step", "codex-managed", "persistent"));
+        Assert.Contains("sandbox=readOnly", refused.Message);
     }
 
     [Fact]
@@ -114,11 +171,10 @@ public class CliAgentTests : IDisposable
         Profile("codex", Cli("codex", TimeSpan.FromDays(-1)) + " exec");
         Profile("gemini-cli", Cli("agy"));
         Profile("grok-cli", Path.Combine(_root, "bin", "grok"));
-        var subscriptions = new AgentSubscriptionService(_settings, NullLoggerFactory.Instance);
         var signInNeeded = new List<string>();
-        subscriptions.SignInNeeded += status => signInNeeded.Add(status.Subscription.ProfileId);
+        _subscriptions.SignInNeeded += status => signInNeeded.Add(status.Subscription.ProfileId);
 
-        var stages = (await subscriptions.CheckAllAsync()).ToDictionary(s => s.Subscription.ProfileId, s => s.Stage);
+        var stages = (await _subscriptions.CheckAllAsync()).ToDictionary(s => s.Subscription.ProfileId, s => s.Stage);
 
         Assert.Equal(SubscriptionCliStage.Ready, stages["claude"]);
         Assert.Equal(SubscriptionCliStage.SignInRequired, stages["codex"]);
@@ -128,8 +184,8 @@ public class CliAgentTests : IDisposable
 
         // Sign-in runs agy's own login; the watch sees it become Ready.
         var ready = new TaskCompletionSource<AgentSubscriptionStatus>(TaskCreationOptions.RunContinuationsAsynchronously);
-        subscriptions.Changed += status => { if (status.IsReady) ready.TrySetResult(status); };
-        Assert.True(await subscriptions.StartSignInAsync(AgentSubscriptionService.Find("agy")!));
+        _subscriptions.Changed += status => { if (status.IsReady) ready.TrySetResult(status); };
+        Assert.True(await _subscriptions.StartSignInAsync(AgentSubscriptionService.Find("agy")!));
         Assert.Equal("gemini-cli", (await ready.Task.WaitAsync(Timeout)).Subscription.ProfileId);
         Assert.Contains("""["auth","login"]""", File.ReadLines(State("agy.calls")));
     }
