@@ -1,8 +1,8 @@
 /*
  * File transfer between two paired devices on loopback, wired as CyriNixHost wires them: each
  * device has its own data directory, peer store and FileTransferService, and a LanListener on its
- * data port hands envelopes to the service. The folders are laid out as AppSettings lays them out
- * (a shared folder holding "Agent Handoff" and "Sync", both folders shared). Opens sockets: run inside
+ * data port hands envelopes to the service. Its shared, handoff and sync folders come from an
+ * AppSettings over its peer store, under a "Shared" folder in its root. Opens sockets: run inside
  * `unshare -n sh -c 'ip link set lo up && dotnet test ...'`.
  */
 using System.Net;
@@ -11,6 +11,7 @@ using CyriNix.Core.FileTransfer;
 using CyriNix.Core.Messaging;
 using CyriNix.Core.Pairing;
 using CyriNix.Core.Protocol;
+using CyriNix.Core.Services;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -37,6 +38,7 @@ public class FileTransferTests
     {
         public readonly string Root = Directory.CreateTempSubdirectory("cyrinix-ft-").FullName;
         public readonly PairedPeerStore Peers;
+        public readonly AppSettings Settings;
         public readonly SharedFolderPolicy SharedFolders;
         public readonly TestApprover Approver = new();
         public readonly FileTransferService Files;
@@ -48,9 +50,10 @@ public class FileTransferTests
             ILoggerFactory loggers = NullLoggerFactory.Instance;
             Peers = new PairedPeerStore(Path.Combine(Root, "peers.db"));
             Id = Peers.GetOrCreateLocalDeviceId();
-            SharedFolders = new SharedFolderPolicy(() => [Shared, Handoff]);
+            Settings = new AppSettings(Peers, Shared);
+            SharedFolders = new SharedFolderPolicy(() => Settings.SharedFolders);
             Files = new FileTransferService(Peers, new LanClient(loggers.CreateLogger<LanClient>()), loggers, SharedFolders, Approver,
-                () => (Id, "device " + Id[..4]), () => Drop, () => Handoff, () => Path.Combine(Shared, "Sync"))
+                () => (Id, "device " + Id[..4]), () => Drop, () => Settings.AgentHandoffFolder, () => Settings.SyncFolder)
             {
                 LocalPlatform = "linux",
             };
@@ -61,7 +64,7 @@ public class FileTransferTests
 
         public string Drop => Path.Combine(Root, "Downloads");
         public string Shared => Path.Combine(Root, "Shared");
-        public string Handoff => Path.Combine(Shared, "Agent Handoff");
+        public string Handoff => Settings.AgentHandoffFolder;
 
         /// <summary>Writes a file under this device's root and returns its path.</summary>
         public string Write(string relative, byte[] bytes)
@@ -313,21 +316,21 @@ public class FileTransferTests
         d.B.Approver.Gate.SetResult(ServeApprovalDecision.Deny);
     }
 
-    /// <summary>What SyncListService asks of the service (it waits for AppSettings to build): replace on change, delete on removal.</summary>
     [Fact]
     public async Task A_sync_list_file_replaces_the_peers_copy_on_change_and_its_deletion_removes_it()
     {
         await using var d = await Pair.StartAsync();
         var note = d.A.Write("notes/sub/todo.txt", "one"u8.ToArray());
-        var copy = Path.Combine(d.B.Shared, "Sync", "notes", "sub", "todo.txt");
-        var list = Guid.NewGuid().ToString("N");
+        var copy = Path.Combine(d.B.Settings.SyncFolder, "notes", "sub", "todo.txt");
+        string? Copy() => File.Exists(copy) ? File.ReadAllText(copy) : null;
+        d.A.Settings.UpsertSyncList(new SyncListDefinition { SourcePath = Path.Combine(d.A.Root, "notes"), IsFolder = true, PeerDeviceIds = [d.B.Id] });
+        using var sync = new SyncListService(d.A.Settings, d.A.Files, NullLogger<SyncListService>.Instance);
 
-        await Finished(d.A.Files, d.A.Files.SendSyncFileAsync(d.B.Id, note, list, "notes", "sub/todo.txt", CancellationToken.None));
+        sync.SyncAllNow();
+        await Eventually(() => Copy() == "one");
         File.WriteAllText(note, "two");
-        var changed = await Finished(d.A.Files, d.A.Files.SendSyncFileAsync(d.B.Id, note, list, "notes", "sub/todo.txt", CancellationToken.None));
-        Assert.Equal(("todo.txt", "two"), (changed.RemoteDestinationFileName, File.ReadAllText(copy)));
-
-        await d.A.Files.DeleteSyncFileAsync(d.B.Id, list, "notes", "sub/todo.txt", CancellationToken.None);
-        await Eventually(() => !File.Exists(copy));
+        await Eventually(() => Copy() == "two");
+        File.Delete(note);
+        await Eventually(() => Copy() is null);
     }
 }
