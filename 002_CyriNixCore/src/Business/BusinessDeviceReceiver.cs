@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
-using SwarmCore.Abstractions.Business;
 using CyriNix.Core.Control;
 using CyriNix.Core.Messaging;
 using CyriNix.Core.Pairing;

@@ -59,7 +59,7 @@ public static class ReleaseJobPlanner
         };
         // A null product list becomes empty, so Validate reports the missing selection instead of
         // failing on null; each name is trimmed and lowercased.
-        normalized.Products = (request.Products ?? Array.Empty<string>()).Select(Normalize).ToArray();
+        normalized = normalized with { Products = (request.Products ?? Array.Empty<string>()).Select(Normalize).ToArray() };
         return normalized;
     }
 

@@ -18,7 +18,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using CyriNix.Core.Abstractions;
-using CyriNix.Core.Classification;
 using CyriNix.Core.Control;
 using CyriNix.Core.Clipboard;
 using CyriNix.Core.Discovery;
@@ -84,6 +83,8 @@ public sealed class CyriNixHost : IAsyncDisposable
     private static readonly TimeSpan PeerForgetMaxAge = TimeSpan.FromMinutes(5);
 
     private readonly ILoggerFactory _loggerFactory;
+    /// <summary>Where WakePeerAsync sends its packets (CyriNixHostOptions.WakeOnLanTarget).</summary>
+    private readonly System.Net.IPEndPoint? _wakeOnLanTarget;
     private readonly LanClient _lanClient;
     /// <summary>
     /// Fixed for the life of the host. The constructor and later setting changes never let the
@@ -185,6 +186,7 @@ public sealed class CyriNixHost : IAsyncDisposable
         _loggerFactory = loggerFactory;
         _allowAgentExecution = options.AllowAgentExecution;
         _allowMcpBridge = options.AllowMcpBridge;
+        _wakeOnLanTarget = options.WakeOnLanTarget;
         // Migration runs only for the default data directory; a custom directory from the options
         // is used as it is.
         if (IsDefaultDataDirectory(options.DataDirectory))
@@ -411,9 +413,9 @@ public sealed class CyriNixHost : IAsyncDisposable
             Settings,
             loggerFactory.CreateLogger<PeerSettingsService>(),
             () => (LocalDeviceId, LocalDisplayName),
-            setLocalDisplayName: name => SetDisplayName(name),
-            applyAgentBridgeSetting: ApplyAgentBridgeSetting,
-            setMcpBridgeSetting: async enabled =>
+            setDisplayName: name => SetDisplayName(name),
+            applyAgentBridge: ApplyAgentBridgeSetting,
+            setMcpBridgeEnabledAsync: async enabled =>
             {
                 // On a build without MCP, a remote request can only force the stored setting off;
                 // it can never start the server.
@@ -600,7 +602,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             PairingPort = PairingListener.ActualPort > 0 ? PairingListener.ActualPort : 43224,
             DataPort = DataListener.ActualPort > 0 ? DataListener.ActualPort : 43225,
             IsPairable = Pairing.IsAdvertising,
-        });
+        }, target: options.DiscoveryTarget);
         // Broadcasts at once so nearby devices see that pairing is open, without waiting for the
         // next periodic beacon. The returned task is discarded.
         Pairing.AdvertisingStarted += () => _ = Discovery.BroadcastNowAsync();
@@ -1034,11 +1036,11 @@ public sealed class CyriNixHost : IAsyncDisposable
                     () => Settings.SharedFolders,
                     _loggerFactory.CreateLogger<LocalControlServer>(),
                     peerSettings: PeerSettings,
-                    agentCapabilitiesProvider: AgentCapabilities.GetLocalAsync,
-                    remoteAgentCapabilitiesProvider: AgentCapabilities.GetPeerAsync,
-                    workAssigner: AssignLocalWork,
+                    localCapabilities: AgentCapabilities.GetLocalAsync,
+                    peerCapabilities: AgentCapabilities.GetPeerAsync,
+                    localWork: AssignLocalWork,
                     repositoryUpdates: RepositoryUpdates,
-                    folderSync: SyncedRoots,
+                    syncedRoots: SyncedRoots,
                     remoteControl: RemoteControl)
                 {
                     WakePeer = WakePeerAsync,
@@ -1251,7 +1253,7 @@ public sealed class CyriNixHost : IAsyncDisposable
         // Taken before sending, so only a sighting after the packets left counts as the peer
         // waking.
         var sentAt = DateTimeOffset.UtcNow;
-        var packets = await WakeOnLan.SendAsync(addresses, ct).ConfigureAwait(false);
+        var packets = await WakeOnLan.SendAsync(addresses, ct, _wakeOnLanTarget).ConfigureAwait(false);
         _loggerFactory.CreateLogger<CyriNixHost>().LogInformation(
             "Sent {Packets} Wake-on-LAN packets to {Peer}.", packets, peer.DisplayName);
 
@@ -1578,10 +1580,10 @@ public sealed class CyriNixHost : IAsyncDisposable
 
                         break;
                     }
-                case AutoDeleteMode.After1Hour:
-                case AutoDeleteMode.After6Hours:
-                case AutoDeleteMode.After24Hours:
-                case AutoDeleteMode.After7Days:
+                case AutoDeleteMode.AfterDay:
+                case AutoDeleteMode.After10Days:
+                case AutoDeleteMode.After30Days:
+                case AutoDeleteMode.After90Days:
                     {
                         var age = Settings.AutoDeleteAge();
                         // If AutoDeleteAge returns null for one of these modes, nothing is purged.
@@ -1731,7 +1733,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             existing.DeviceId,
             verifiedSecret ?? existing.SharedSecret,
             host,
-            seenAtUtc: authenticated ? now : null,
+            authenticatedLastSeenUtc: authenticated ? now : null,
             dataPort: dataPort > 0 ? dataPort : null,
             displayName: authenticated && !string.IsNullOrWhiteSpace(displayName) ? displayName : null,
             platform: authenticated && !string.IsNullOrWhiteSpace(platform) ? platform : null);
@@ -1847,15 +1849,15 @@ public sealed class CyriNixHost : IAsyncDisposable
             Nonce = Guid.NewGuid().ToString("N"),
             SenderDeviceId = LocalDeviceId,
             SenderDisplayName = LocalDisplayName,
+            // The body carries this side's bound data port, or the configured one if it is not bound
+            // yet, plus the platform, so the receiver can correct its stored route.
+            Body = JsonSerializer.Serialize(
+                new HeartbeatBody
+                {
+                    DataPort = DataListener.ActualPort > 0 ? DataListener.ActualPort : 43225,
+                    Platform = LocalPlatform,
+                }),
         };
-        // The body carries this side's bound data port, or the configured one if it is not bound
-        // yet, plus the platform, so the receiver can correct its stored route.
-        envelope.Body = JsonSerializer.Serialize(
-            new HeartbeatBody
-            {
-                DataPort = DataListener.ActualPort > 0 ? DataListener.ActualPort : 43225,
-                Platform = LocalPlatform,
-            });
         // Signed with the shared secret of the peer it is addressed to; a pong is verified by the
         // sender against that same secret.
         EnvelopeCodec.Sign(envelope, peer.SharedSecret);

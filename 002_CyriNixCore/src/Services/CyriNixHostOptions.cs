@@ -5,6 +5,8 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using CyriNix.Core.Maintenance;
 using CyriNix.Core.RemoteControl;
+using System.Net;
+using SwarmCore.Secrets;
 
 namespace CyriNix.Core.Services;
 
@@ -37,4 +39,19 @@ public sealed class CyriNixHostOptions
     /// and then this device refuses remote control.
     /// </summary>
     public Func<IDesktopAutomation>? DesktopAutomationFactory { get; set; }
+
+    /// <summary>
+    /// OS key store that protects stored agent-provider credentials; null takes the platform default.
+    /// </summary>
+    public IOsKeyStore? CredentialKeyStore { get; set; }
+
+    /// <summary>
+    /// Where discovery beacons go; null sends to the broadcast address on the discovery port.
+    /// </summary>
+    public IPEndPoint? DiscoveryTarget { get; set; }
+
+    /// <summary>
+    /// Where Wake-on-LAN packets go; null sends to the broadcast address on port 9.
+    /// </summary>
+    public IPEndPoint? WakeOnLanTarget { get; set; }
 }

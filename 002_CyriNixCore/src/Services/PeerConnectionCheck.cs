@@ -1,9 +1,6 @@
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
-using CyriNix.Core.Domain;
-using CyriNix.Core.Ipc;
-using SwarmCore.Abstractions.Models;
 
 namespace CyriNix.Core.Services;
 
