@@ -1,7 +1,7 @@
 /*
  * A minimal HTTP/1.1 reader and writer for one request per connection, used by the loopback
  * control channel and the business receiver (plain or over an SslStream). It reads the request
- * line, the headers and a Content-Length body, and writes a JSON response that closes the
+ * line, the headers and a Content-Length or chunked body, and writes a JSON response that closes the
  * connection.
  */
 using System.Text;
@@ -55,18 +55,20 @@ public static class HttpMini
             headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
         }
 
-        var length = 0;
-        if (headers.TryGetValue("Content-Length", out var lengthText)
-            && (!int.TryParse(lengthText, out length) || length < 0 || length > MaxBodyBytes))
-            return null;
-        var body = new byte[length];
-        var read = 0;
-        while (read < length)
+        byte[]? body;
+        if (headers.TryGetValue("Transfer-Encoding", out var encoding) && encoding.Equals("chunked", StringComparison.OrdinalIgnoreCase))
         {
-            var n = await stream.ReadAsync(body.AsMemory(read), ct).ConfigureAwait(false);
-            if (n == 0) return null;
-            read += n;
+            body = await ReadChunkedAsync(stream, ct).ConfigureAwait(false);
         }
+        else
+        {
+            var length = 0;
+            if (headers.TryGetValue("Content-Length", out var lengthText)
+                && (!int.TryParse(lengthText, out length) || length < 0 || length > MaxBodyBytes))
+                return null;
+            body = await ReadExactAsync(stream, length, ct).ConfigureAwait(false);
+        }
+        if (body is null) return null;
 
         var target = requestLine[1];
         var question = target.IndexOf('?');
@@ -80,6 +82,61 @@ public static class HttpMini
             Expect100Continue = headers.TryGetValue("Expect", out var expect)
                 && expect.Equals("100-continue", StringComparison.OrdinalIgnoreCase),
         };
+    }
+
+    /// <summary>Reads exactly <paramref name="length"/> bytes; null when the stream ends first.</summary>
+    private static async Task<byte[]?> ReadExactAsync(Stream stream, int length, CancellationToken ct)
+    {
+        var bytes = new byte[length];
+        var read = 0;
+        while (read < length)
+        {
+            var n = await stream.ReadAsync(bytes.AsMemory(read), ct).ConfigureAwait(false);
+            if (n == 0) return null;
+            read += n;
+        }
+        return bytes;
+    }
+
+    /// <summary>
+    /// Reads a chunked body (what HttpClient sends for JSON content of unknown length): hex size
+    /// lines, each chunk followed by CRLF, up to the zero chunk and its trailer. Null when malformed
+    /// or over the body limit.
+    /// </summary>
+    private static async Task<byte[]?> ReadChunkedAsync(Stream stream, CancellationToken ct)
+    {
+        var body = new MemoryStream();
+        while (true)
+        {
+            var line = await ReadLineAsync(stream, ct).ConfigureAwait(false);
+            if (line is null || !int.TryParse(line.Split(';')[0].Trim(), System.Globalization.NumberStyles.HexNumber, null, out var size)
+                || size < 0 || body.Length + size > MaxBodyBytes)
+                return null;
+            if (size == 0) break;
+            var chunk = await ReadExactAsync(stream, size, ct).ConfigureAwait(false);
+            if (chunk is null || await ReadLineAsync(stream, ct).ConfigureAwait(false) != string.Empty) return null;
+            body.Write(chunk);
+        }
+        // Trailer lines, if any, end with an empty line.
+        for (var line = await ReadLineAsync(stream, ct).ConfigureAwait(false); line != string.Empty;
+             line = await ReadLineAsync(stream, ct).ConfigureAwait(false))
+        {
+            if (line is null) return null;
+        }
+        return body.ToArray();
+    }
+
+    /// <summary>One CRLF-ended line, read a byte at a time; null when the stream ends or the line is too long.</summary>
+    private static async Task<string?> ReadLineAsync(Stream stream, CancellationToken ct)
+    {
+        var line = new List<byte>();
+        var one = new byte[1];
+        while (line.Count < 2 || line[^2] != '\r' || line[^1] != '\n')
+        {
+            if (line.Count >= MaxHeaderBytes || await stream.ReadAsync(one, ct).ConfigureAwait(false) == 0) return null;
+            line.Add(one[0]);
+        }
+        return Encoding.ASCII.GetString(line.ToArray(), 0, line.Count - 2);
     }
 
     /// <summary>Writes a JSON response with the given status and closes the exchange.</summary>

@@ -317,7 +317,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             FileTransfer,
             _loggerFactory.CreateLogger<SyncedRootService>(),
             () => (LocalDeviceId, LocalDisplayName),
-            CyriNixPaths.DefaultSyncedRootFolder());
+            options.SyncedRootFolder);
 
         // Runs only at construction, so folders added later are not created here.
         foreach (var folder in Settings.SharedFolders)

@@ -17,6 +17,8 @@ public sealed class CyriNixHostOptions
     public string DefaultDisplayName { get; set; } = SwarmCore.Abstractions.Computer.HostComputerName.Get();
     public string FileDropFolder { get; set; } = CyriNixPaths.DefaultFileDropFolder();
     public string DefaultSharedFolder { get; set; }
+    /// <summary>Where folders synced from peers are placed when their setup names no folder.</summary>
+    public string SyncedRootFolder { get; set; } = CyriNixPaths.DefaultSyncedRootFolder();
     public bool AllowAgentExecution { get; set; } = true;
     public bool AllowMcpBridge { get; set; } = true;
 
