@@ -75,7 +75,7 @@ public static class CyriNixCrashReporter
         if (string.IsNullOrWhiteSpace(dataDirectory))
             return new CrashSpoolDispatchResult(0, 0, 0, 0);
 
-        var version = appVersion ?? typeof(CyriNixCrashReporter).Assembly.GetName().Version?.ToString();
+        var version = appVersion ?? typeof(CyriNixHost).Assembly.GetName().Version?.ToString();
         var normalizedVersion = CrashSpoolReporter.NormalizeAppVersion(version);
         // For example, 64-bit Windows gives "windows-x64" and Arm64 macOS gives "mac-arm64". Any
         // other OS is reported as linux.
