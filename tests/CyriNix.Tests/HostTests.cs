@@ -13,20 +13,10 @@ namespace CyriNix.Tests;
 
 public class HostTests(TwoHosts hosts) : IClassFixture<TwoHosts>
 {
+    private static string Text(JsonElement e, string name) => HostDevice.Text(e, name);
+
     private HostDevice A => hosts.A;
     private HostDevice B => hosts.B;
-
-    private static string Text(JsonElement e, string name) => e.TryGetProperty(name, out var v) ? v.GetString()! : throw new Exception(e.ToString());
-
-    /// <summary>Polls get_transfer_status on the device until the transfer is terminal; returns its last status.</summary>
-    private static async Task<JsonElement> Finished(HostDevice device, string transferId)
-    {
-        for (var deadline = DateTime.UtcNow.AddSeconds(10); ; await Task.Delay(50))
-        {
-            var status = await device.CallAsync("get_transfer_status", new() { ["transfer_id"] = transferId });
-            if (status.GetProperty("isTerminal").GetBoolean() || DateTime.UtcNow > deadline) return status;
-        }
-    }
 
     [Fact]
     public async Task Lists_peers_and_shared_folders()
@@ -48,7 +38,7 @@ public class HostTests(TwoHosts hosts) : IClassFixture<TwoHosts>
         var pulled = Path.Combine(A.Root, "pulled");
         var handle = await A.CallAsync("pull_file", new() { ["peer"] = B.Id, ["remote_path"] = Text(report, "swarmPath"), ["local_dest"] = pulled });
         var id = Text(handle, "transferId");
-        Assert.Equal("Completed", Text(await Finished(A, id), "state"));
+        Assert.Equal("Completed", Text(await A.TransferFinishedAsync(id), "state"));
         Assert.Equal("quarterly", File.ReadAllText(Path.Combine(pulled, "report.txt")));
         Assert.Contains(id, (await A.CallAsync("list_transfers")).EnumerateArray().Select(t => Text(t, "transferId")));
     }
@@ -61,13 +51,13 @@ public class HostTests(TwoHosts hosts) : IClassFixture<TwoHosts>
         A.Write("out/folder/sub/b.txt", "b");
 
         var sent = await A.CallAsync("send_file", new() { ["peer"] = "B", ["local_path"] = file });
-        Assert.Equal("Completed", Text(await Finished(A, Text(sent, "transferId")), "state"));
+        Assert.Equal("Completed", Text(await A.TransferFinishedAsync(Text(sent, "transferId")), "state"));
         var folder = await A.CallAsync("send_file", new() { ["peer"] = "B", ["local_path"] = Path.Combine(A.Root, "out", "folder") });
         var ids = folder.GetProperty("transferIds").EnumerateArray().Select(i => i.GetString()!).ToList();
         Assert.Equal(2, ids.Count);
-        foreach (var id in ids) Assert.Equal("Completed", Text(await Finished(A, id), "state"));
+        foreach (var id in ids) Assert.Equal("Completed", Text(await A.TransferFinishedAsync(id), "state"));
         var handoff = await A.CallAsync("send_file_to_handoff", new() { ["peer"] = "B", ["local_path"] = file, ["handoff_name"] = "h1" });
-        Assert.Equal("Completed", Text(await Finished(A, Text(handoff, "transferId")), "state"));
+        Assert.Equal("Completed", Text(await A.TransferFinishedAsync(Text(handoff, "transferId")), "state"));
 
         Assert.Equal("one", File.ReadAllText(Path.Combine(B.Drop, "one.txt")));
         Assert.Equal("b", File.ReadAllText(Path.Combine(B.Drop, "folder", "sub", "b.txt")));
@@ -92,7 +82,7 @@ public class HostTests(TwoHosts hosts) : IClassFixture<TwoHosts>
 
         Assert.True((await A.CallAsync("cancel_transfer", new() { ["transfer_id"] = id })).GetProperty("ok").GetBoolean());
         B.Approver.Gate.SetResult(ServeApprovalDecision.Allow);
-        Assert.Equal("Canceled", Text(await Finished(A, id), "state"));
+        Assert.Equal("Canceled", Text(await A.TransferFinishedAsync(id), "state"));
     }
 
     [Fact]

@@ -85,6 +85,20 @@ public sealed class HostDevice : IAsyncDisposable
         return JsonDocument.Parse(Assert.IsType<TextContentBlock>(Assert.Single(result.Content)).Text).RootElement;
     }
 
+    /// <summary>Polls get_transfer_status until the transfer is terminal (10 s at most); returns its last status.</summary>
+    public async Task<JsonElement> TransferFinishedAsync(string transferId)
+    {
+        for (var deadline = DateTime.UtcNow.AddSeconds(10); ; await Task.Delay(50))
+        {
+            var status = await CallAsync("get_transfer_status", new() { ["transfer_id"] = transferId });
+            if (status.GetProperty("isTerminal").GetBoolean() || DateTime.UtcNow > deadline) return status;
+        }
+    }
+
+    /// <summary>A string field of an answer; an answer without it (an error) fails the test showing the whole answer.</summary>
+    public static string Text(JsonElement answer, string name) =>
+        answer.TryGetProperty(name, out var value) ? value.GetString()! : throw new Xunit.Sdk.XunitException(answer.ToString());
+
     /// <summary>One request on this host's control channel, with its bearer token unless told otherwise.</summary>
     public async Task<(HttpStatusCode Status, JsonElement Body)> HttpAsync(HttpMethod method, string path, object? body = null, bool withToken = true)
     {
