@@ -69,7 +69,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         Assert.Contains(local.Providers, p => p.Id == "openrouter" && !p.Available && p.Status.Contains("OPENROUTER_API_KEY"));
         Assert.Contains(local.Jobs, j => j.JobId == "hello");
         Assert.NotNull(local.CSharp);
-        Assert.Contains(local.Readiness!.Checks, c => c.Id == "agent-provider");
+        Assert.Contains(local.Readiness!.Checks, c => c.Id == "agent-providers");
         Assert.Contains(local.Readiness.Checks, c => c.Id == "folder");
 
         var remote = await f.A.Capabilities.GetPeerAsync(f.B.D.Id);

@@ -19,10 +19,10 @@ public sealed class AgentProviderReadinessProbe(AppSettings settings, AgentSubsc
             .ToList();
         var signIn = subscriptions.Snapshot.Where(s => s.NeedsSignIn).Select(s => s.Subscription.DisplayName).ToList();
         yield return ready.Count > 0
-            ? new DeviceReadinessCheck { Id = "agent-provider", State = "ready", Summary = "Agent providers ready: " + string.Join(", ", ready) + "." }
+            ? new DeviceReadinessCheck { Id = "agent-providers", State = "ready", Summary = "Agent providers ready: " + string.Join(", ", ready) + "." }
             : new DeviceReadinessCheck
             {
-                Id = "agent-provider",
+                Id = "agent-providers",
                 State = "attention",
                 Summary = "No agent provider is ready on this computer.",
                 Remediation = signIn.Count > 0
@@ -30,6 +30,6 @@ public sealed class AgentProviderReadinessProbe(AppSettings settings, AgentSubsc
                     : "Install and sign in to a coding-agent CLI, or set an API key for an API provider, under CyriNix → File sharing & MCP → Agent bridge.",
             };
         foreach (var issue in health.Issues)
-            yield return new DeviceReadinessCheck { Id = "agent-provider." + issue.ProfileId, State = "attention", Summary = issue.Summary, Remediation = issue.Remediation };
+            yield return new DeviceReadinessCheck { Id = "agent-provider:" + issue.ProfileId, State = "attention", Summary = issue.Summary, Remediation = issue.Remediation };
     }
 }

@@ -5,6 +5,8 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using CyriNix.Core.Maintenance;
 using CyriNix.Core.RemoteControl;
+using System.Net;
+using SwarmCore.Secrets;
 
 namespace CyriNix.Core.Services;
 
@@ -15,6 +17,8 @@ public sealed class CyriNixHostOptions
     public string DefaultDisplayName { get; set; } = SwarmCore.Abstractions.Computer.HostComputerName.Get();
     public string FileDropFolder { get; set; } = CyriNixPaths.DefaultFileDropFolder();
     public string DefaultSharedFolder { get; set; }
+    /// <summary>Where folders synced from peers are placed when their setup names no folder.</summary>
+    public string SyncedRootFolder { get; set; } = CyriNixPaths.DefaultSyncedRootFolder();
     public bool AllowAgentExecution { get; set; } = true;
     public bool AllowMcpBridge { get; set; } = true;
 
@@ -37,4 +41,19 @@ public sealed class CyriNixHostOptions
     /// and then this device refuses remote control.
     /// </summary>
     public Func<IDesktopAutomation>? DesktopAutomationFactory { get; set; }
+
+    /// <summary>
+    /// OS key store that protects stored agent-provider credentials; null takes the platform default.
+    /// </summary>
+    public IOsKeyStore? CredentialKeyStore { get; set; }
+
+    /// <summary>
+    /// Where discovery beacons go; null sends to the broadcast address on the discovery port.
+    /// </summary>
+    public IPEndPoint? DiscoveryTarget { get; set; }
+
+    /// <summary>
+    /// Where Wake-on-LAN packets go; null sends to the broadcast address on port 9.
+    /// </summary>
+    public IPEndPoint? WakeOnLanTarget { get; set; }
 }
