@@ -134,7 +134,7 @@ public class ClipboardTests : IAsyncLifetime
     {
         var text = string.Concat(Enumerable.Range(0, 300_000).Select(i => (char)('a' + i % 26))) + "€";
         var item = _a.Clipboard.CopyText(text);
-        await Until(() => _b.History.Contains(item.Id), "the large clip on B");
+        await Until(() => _b.History.Contains(item.Id) && _b.Handled.Count >= 2 && _b.Clipboard.Current is not null, "the large clip on B");
 
         Assert.Equal([EnvelopeKind.ClipboardManifest, EnvelopeKind.ClipboardChunk], _b.Handled.Select(e => e.Kind));
         Assert.Equal(text, _b.History.Get(item.Id)!.Text);

@@ -335,7 +335,7 @@ public sealed class CyriNixHost : IAsyncDisposable
             () => (LocalDeviceId, LocalDisplayName),
             WorkAudit,
             _agentLane);
-        // The beginningVersion delegate reads RepositoryUpdateTargets from settings on each call.
+        // The repositoryTargets delegate reads RepositoryUpdateTargets from settings on each call.
         Jobs = new JobCatalog(
             Path.Combine(options.DataDirectory, "jobs.json"),
             _loggerFactory.CreateLogger<JobCatalog>(),
