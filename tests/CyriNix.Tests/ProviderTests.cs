@@ -1,18 +1,15 @@
 /*
- * Agent providers between two paired devices on loopback. Each device is an agent-lane device
- * (AgentLaneTests.Device) with the pieces CyriNixHost joins to it: settings, subscriptions, the provider
- * manager, device maintenance over a FolderDevicePlatform, the capability service (answering on the LAN
- * listener) and the provider router as B's inbound handler. Model APIs are the ModelApi stand-in, vendor
- * CLIs the VendorCli stand-in; keys live in environment variables with names of the test's own.
+ * Agent providers on two paired CyriNix hosts (TwoHosts), B's device platform the FolderDevicePlatform
+ * stand-in: work assigned from A runs through the provider router B's host installs. Model APIs are the
+ * ModelApi stand-in, vendor CLIs the VendorCli stand-in; keys live in environment variables with names of
+ * the test's own. Opens sockets: run inside `unshare -n`.
  */
 using System.Net;
 using System.Security.Cryptography;
-using CyriNix.Core.Maintenance;
 using CyriNix.Core.Messaging;
 using CyriNix.Core.Protocol;
 using CyriNix.Core.Services;
 using CyriNix.StandIns;
-using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace CyriNix.Tests;
@@ -36,7 +33,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
     public async Task Automatic_choice_skips_a_provider_that_fails_sign_in_and_says_so_and_fails_when_none_is_left()
     {
         f.ResetProfiles();
-        f.B.Settings.UpsertAgentProviderProfile(new AgentProviderProfile { Id = "claude", DisplayName = "Claude", Kind = "command-line", Command = f.VendorCli("claude") });
+        f.H.Settings.UpsertAgentProviderProfile(new AgentProviderProfile { Id = "claude", DisplayName = "Claude", Kind = "command-line", Command = f.VendorCli("claude") });
         var key = f.Profile("openai", "openai-responses");
         var answered = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Tidy the desk" });
         Assert.Equal("Completed", answered.Status);
@@ -52,7 +49,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
     [Fact]
     public async Task The_local_model_runs_an_allowed_job_through_the_router_and_is_refused_one_that_is_not()
     {
-        f.B.Settings.UpsertAgentProviderProfile(new AgentProviderProfile { Id = "ollama", DisplayName = "Ollama", Kind = "ollama", Endpoint = f.Api.BaseUrl, Model = "tiny" });
+        f.H.Settings.UpsertAgentProviderProfile(new AgentProviderProfile { Id = "ollama", DisplayName = "Ollama", Kind = "ollama", Endpoint = f.Api.BaseUrl, Model = "tiny" });
         var ran = await f.AssignAsync(new SwarmWorkRequestBody { Goal = """run_job {"job_id":"hello","arguments":["world"]}""", RequestedProviderId = "ollama" });
         Assert.Equal("Completed", ran.Status);
         Assert.StartsWith("ollama tiny: done: ", ran.LastReplyText);
@@ -65,72 +62,75 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
     [Fact]
     public async Task The_catalogue_lists_providers_jobs_csharp_and_readiness_and_a_peer_gets_it_signed()
     {
-        var local = await f.B.Capabilities.GetLocalAsync();
+        var local = await f.H.AgentCapabilities.GetLocalAsync();
         Assert.Contains(local.Providers, p => p.Id == "openrouter" && !p.Available && p.Status.Contains("OPENROUTER_API_KEY"));
         Assert.Contains(local.Jobs, j => j.JobId == "hello");
         Assert.NotNull(local.CSharp);
         Assert.Contains(local.Readiness!.Checks, c => c.Id == "agent-providers");
         Assert.Contains(local.Readiness.Checks, c => c.Id == "folder");
 
-        var remote = await f.A.Capabilities.GetPeerAsync(f.B.D.Id);
-        Assert.Equal((f.B.D.Id, true), (remote.DeviceId, remote.Jobs.Single(j => j.JobId == "hello").Available));
-        Assert.Same(remote, f.A.Capabilities.GetCachedPeer(f.B.D.Id)!.Snapshot);
+        var remote = await f.A.Host.AgentCapabilities.GetPeerAsync(f.B.Id);
+        Assert.Equal((f.B.Id, true), (remote.DeviceId, remote.Jobs.Single(j => j.JobId == "hello").Available));
+        Assert.Same(remote, f.A.Host.AgentCapabilities.GetCachedPeer(f.B.Id)!.Snapshot);
     }
 
     [Fact]
     public async Task A_capability_query_with_a_bad_mac_or_a_replayed_nonce_gets_no_answer()
     {
-        var remote = new IPEndPoint(IPAddress.Loopback, f.A.D.Port);
+        var remote = new IPEndPoint(IPAddress.Loopback, 0);
         CyriNixEnvelope Query(byte[] secret)
         {
             var envelope = new CyriNixEnvelope
             {
                 Kind = EnvelopeKind.AgentCapabilityQuery, TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                Nonce = Guid.NewGuid().ToString("N"), SenderDeviceId = f.A.D.Id, SenderDisplayName = "A", Body = """{"requestId":"r1"}""",
+                Nonce = Guid.NewGuid().ToString("N"), SenderDeviceId = f.A.Id, SenderDisplayName = "A", Body = """{"requestId":"r1"}""",
             };
             EnvelopeCodec.Sign(envelope, secret);
             return envelope;
         }
 
-        Assert.Null(await f.B.Capabilities.HandleEnvelopeAsync(Query(RandomNumberGenerator.GetBytes(32)), remote, default));
-        var query = Query(f.B.D.Peers.Get(f.A.D.Id)!.SharedSecret);
-        Assert.NotNull(await f.B.Capabilities.HandleEnvelopeAsync(query, remote, default));
-        Assert.Null(await f.B.Capabilities.HandleEnvelopeAsync(query, remote, default));
+        Assert.Null(await f.H.AgentCapabilities.HandleEnvelopeAsync(Query(RandomNumberGenerator.GetBytes(32)), remote, default));
+        var query = Query(f.H.Peers.Get(f.A.Id)!.SharedSecret);
+        Assert.NotNull(await f.H.AgentCapabilities.HandleEnvelopeAsync(query, remote, default));
+        Assert.Null(await f.H.AgentCapabilities.HandleEnvelopeAsync(query, remote, default));
     }
 
     [Fact]
     public async Task A_device_order_runs_its_action_for_a_trusted_peer_only_and_an_unknown_action_is_refused_with_the_list()
     {
-        File.WriteAllText(Path.Combine(f.B.Folder, "left.tmp"), "x");
+        File.WriteAllText(Path.Combine(f.Folder, "left.tmp"), "x");
         var order = new SwarmWorkRequestBody { Goal = "Clean up", DeviceAction = FolderDevicePlatform.CleanActionId };
         Assert.Contains("is not trusted to run 'folder.clean'", (await f.AssignAsync(order)).LastError);
-        Assert.True(File.Exists(Path.Combine(f.B.Folder, "left.tmp")));
+        Assert.True(File.Exists(Path.Combine(f.Folder, "left.tmp")));
 
-        var peer = f.B.D.Peers.Get(f.A.D.Id)!;
+        var peer = f.H.Peers.Get(f.A.Id)!;
         peer.TrustedForFileServe = true;
-        f.B.D.Peers.Upsert(peer);
+        f.H.Peers.Upsert(peer);
         var done = await f.AssignAsync(order);
-        Assert.Equal(("Completed", $"Deleted 1 leftover file(s) from {f.B.Folder}."), (done.Status, done.LastReplyText));
+        Assert.Equal(("Completed", $"Deleted 1 leftover file(s) from {f.Folder}."), (done.Status, done.LastReplyText));
 
         var unknown = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Fly", DeviceAction = "drone.fly" });
         Assert.Contains("Unknown device action 'drone.fly'. Available actions: readiness.report, folder.clean.", unknown.LastError);
     }
 
-    public sealed class Fixture : IAsyncLifetime
+    public sealed class Fixture : TwoHosts, IAsyncLifetime
     {
         private readonly string _run = Guid.NewGuid().ToString("N")[..8].ToUpperInvariant();
 
         public ModelApiServer Api { get; } = new();
-        public Node A { get; private set; } = null!;
-        public Node B { get; private set; } = null!;
+        public CyriNixHost H => B.Host;
+        public string Folder => Path.Combine(B.Root, "looked-after");
 
-        public async Task InitializeAsync()
+        protected override void Configure(CyriNixHostOptions options)
+            => options.DevicePlatform = new FolderDevicePlatform(Directory.CreateDirectory(Path.Combine(options.DataDirectory, "..", "looked-after")).FullName);
+
+        public new async Task InitializeAsync()
         {
-            A = await Node.StartAsync("A");
-            B = await Node.StartAsync("B");
-            AgentLaneTests.Device.Pair(A.D, B.D);
-            File.WriteAllText(B.D.Jobs.FilePath, $$"""
-                [{ "id": "hello", "command": "/bin/echo hello", "allowArguments": true, "allowedPeerDeviceIds": ["{{A.D.Id}}"] },
+            await base.InitializeAsync();
+            H.Settings.AgentBridgeEnabled = true;
+            H.ApplyAgentBridgeSetting();
+            File.WriteAllText(H.Jobs.FilePath, $$"""
+                [{ "id": "hello", "command": "/bin/echo hello", "allowArguments": true, "allowedPeerDeviceIds": ["{{A.Id}}"] },
                  { "id": "secret", "command": "/bin/echo secret", "allowedPeerDeviceIds": ["someone-else"] }]
                 """);
         }
@@ -140,7 +140,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         /// <summary>B back to the built-in profiles, none of the test's keys set.</summary>
         public void ResetProfiles()
         {
-            B.Settings.AgentProviderProfiles = [];
+            H.Settings.AgentProviderProfiles = [];
             foreach (var name in Environment.GetEnvironmentVariables().Keys.Cast<string>().Where(n => n.StartsWith(KeyVariable(""))))
                 Environment.SetEnvironmentVariable(name, null);
         }
@@ -150,7 +150,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         {
             var key = "key-" + Guid.NewGuid().ToString("N");
             Environment.SetEnvironmentVariable(KeyVariable(id), key);
-            B.Settings.UpsertAgentProviderProfile(new AgentProviderProfile
+            H.Settings.UpsertAgentProviderProfile(new AgentProviderProfile
             {
                 Id = id, DisplayName = id, Kind = kind, Endpoint = Api.BaseUrl, Model = "model-" + kind, Credential = "$" + KeyVariable(id),
             });
@@ -160,8 +160,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         /// <summary>A script in B's folder that runs the VendorCli stand-in as <paramref name="cli"/>, signed out.</summary>
         public string VendorCli(string cli)
         {
-            var path = Path.Combine(B.D.Dir, cli);
-            File.WriteAllText(path, $"#!/bin/sh\nVENDOR_CLI_HOME='{B.D.Dir}' exec '{Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet"}' '{Path.Combine(AppContext.BaseDirectory, "VendorCli.dll")}' {cli} \"$@\"\n");
+            var path = B.Write(cli, $"#!/bin/sh\nVENDOR_CLI_HOME='{B.Root}' exec '{Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet"}' '{Path.Combine(AppContext.BaseDirectory, "VendorCli.dll")}' {cli} \"$@\"\n");
             File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             return path;
         }
@@ -169,80 +168,16 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         /// <summary>Assigns the work from A to B and waits for A's ledger to finish it.</summary>
         public async Task<WorkAuditRecord> AssignAsync(SwarmWorkRequestBody request)
         {
-            var handle = A.D.Messaging.AssignWork(B.D.Id, request);
-            for (var deadline = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < deadline; await Task.Delay(50))
-                if (A.D.Audit.Get(handle.WorkId) is { IsTerminal: true } record)
-                    return record;
-            throw new TimeoutException("The work did not finish in time.");
+            var handle = A.Host.Messaging.AssignWork(B.Id, request);
+            WorkAuditRecord? record = null;
+            await HostDevice.Until(() => (record = A.Host.WorkAudit.Get(handle.WorkId)) is { IsTerminal: true }, 60);
+            return record!;
         }
 
-        public async Task DisposeAsync()
+        public new async Task DisposeAsync()
         {
-            await A.DisposeAsync();
-            await B.DisposeAsync();
+            await base.DisposeAsync();
             Api.Dispose();
-        }
-    }
-
-    /// <summary>An agent-lane device with the provider side joined as CyriNixHost joins it.</summary>
-    public sealed class Node : IAsyncDisposable
-    {
-        private LanListener _listener = null!;
-
-        private Node(AgentLaneTests.Device device)
-        {
-            D = device;
-            Folder = Directory.CreateDirectory(Path.Combine(device.Dir, "looked-after")).FullName;
-            Settings = new AppSettings(device.Peers, device.Dir) { AgentBridgeEnabled = true };
-            Subscriptions = new AgentSubscriptionService(Settings, NullLoggerFactory.Instance);
-            Providers = new LocalAgentProviderManager(Settings, NullLogger<LocalAgentProviderManager>.Instance, subscriptions: Subscriptions);
-            var health = new AgentProviderHealth();
-            Maintenance = new DeviceMaintenanceService(new FolderDevicePlatform(Folder),
-                () => new DeviceMaintenanceContext(false, device.Audit.HasInboundInFlight(), device.Dir, TimeSpan.Zero),
-                NullLogger.Instance, [new AgentProviderReadinessProbe(Settings, Subscriptions, health)]);
-            var scripts = new CSharpScriptLibrary(Path.Combine(device.Dir, "csharp-scripts"), NullLogger<CSharpScriptLibrary>.Instance);
-            Capabilities = new AgentCapabilityService(device.Peers, device.Client, Providers,
-                localIdentity: () => (device.Id, device.Name, "linux"),
-                agentBridgeEnabled: () => Settings.AgentBridgeEnabled,
-                defaultProviderId: () => Settings.DefaultAgentProviderId,
-                defaultExecutionMode: () => Settings.DefaultAgentExecutionMode,
-                NullLogger<AgentCapabilityService>.Instance,
-                jobs: () => device.Jobs.Describe(),
-                csharp: () => new CSharpCapabilityDescriptor { Available = CSharpAgentHandler.LocateRunner() is not null, Scripts = scripts.List() },
-                localJobs: () => device.Jobs.Describe(includeLocalOnly: true),
-                maintenance: Maintenance,
-                jobsForPeer: peer => device.Jobs.Describe(forPeerDeviceId: peer));
-            var router = new ProviderRoutingAgentHandler(Settings, Providers, TimeSpan.FromSeconds(45), NullLoggerFactory.Instance,
-                device.Jobs, () => Settings.AgentHandoffFolder, scripts,
-                isPeerTrusted: peer => device.Peers.Get(peer) is { TrustedForFileServe: true },
-                artifactReturner: new FileTransferWorkArtifactReturner(device.Files),
-                isLocalExecution: peer => peer == device.Id,
-                maintenance: Maintenance, subscriptions: Subscriptions, health: health, mcpServer: () => null);
-            device.Messaging.SetInboundHandler(router);
-        }
-
-        public AgentLaneTests.Device D { get; }
-        public string Folder { get; }
-        public AppSettings Settings { get; }
-        public AgentSubscriptionService Subscriptions { get; }
-        public LocalAgentProviderManager Providers { get; }
-        public DeviceMaintenanceService Maintenance { get; }
-        public AgentCapabilityService Capabilities { get; }
-
-        public static async Task<Node> StartAsync(string name)
-        {
-            var node = new Node(await AgentLaneTests.Device.StartAsync(name, listenPort: null, bridge: false));
-            node._listener = new LanListener(0, async (env, remote, ct) => await node.Capabilities.HandleEnvelopeAsync(env, remote, ct)
-                ?? await node.D.Messaging.HandleEnvelopeAsync(env, remote, ct), NullLogger<LanListener>.Instance, bindAddress: IPAddress.Loopback);
-            await node._listener.StartAsync(default);
-            node.D.Port = node._listener.ActualPort;
-            return node;
-        }
-
-        public async ValueTask DisposeAsync()
-        {
-            await _listener.DisposeAsync();
-            await D.DisposeAsync();
         }
     }
 }
