@@ -30,20 +30,15 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
     }
 
     [Fact]
-    public async Task Automatic_choice_skips_a_provider_that_fails_sign_in_and_says_so_and_fails_when_none_is_left()
+    public async Task Automatic_choice_past_a_provider_that_fails_sign_in_fails_with_the_reason_when_none_is_left()
     {
+        // (The next provider answering, with the note, is CliAgentTests' expired sign-in case.)
         f.ResetProfiles();
         f.H.Settings.UpsertAgentProviderProfile(new AgentProviderProfile { Id = "claude", DisplayName = "Claude", Kind = "command-line", Command = f.VendorCli("claude") });
-        var key = f.Profile("openai", "openai-responses");
-        var answered = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Tidy the desk" });
-        Assert.Equal("Completed", answered.Status);
-        Assert.StartsWith("openai-responses model-openai-responses: TIDY THE DESK\n\nNote: Claude needs to be signed in again", answered.LastReplyText);
-
-        f.ResetProfiles();
-        var failed = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Tidy again" });
+        var failed = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Tidy the desk" });
         Assert.Equal("Failed", failed.Status);
-        Assert.Contains("No agent provider is ready on this computer", failed.LastError);
-        Assert.DoesNotContain(f.Api.Calls, c => c.Key == key && c.Prompt.Contains("Tidy again"));
+        Assert.StartsWith("[agent error] No other agent provider is ready on this computer. Sign in", failed.LastError);
+        Assert.Contains("\n\nNote: Claude needs to be signed in again on this computer", failed.LastError);
     }
 
     [Fact]
