@@ -260,7 +260,7 @@ namespace CyriNix.Win
         /// trimmed and a relative path resolves against the current directory, so --data-dir="D:\x"
         /// gives D:\x. A trailing --data-dir with no value is skipped, and the default is returned.
         /// </summary>
-        private static string ResolveDataDirectory(string[] args)
+        internal static string ResolveDataDirectory(string[] args)
         {
             for (var i = 0; i < args.Length; i++)
             {
