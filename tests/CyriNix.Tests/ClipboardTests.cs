@@ -214,6 +214,7 @@ public class ClipboardTests : IAsyncLifetime
         Assert.True(h.Contains(kept.Id));
 
         var older = _a.Clipboard.CopyText("same words");
+        await Task.Delay(20); // distinct creation times, so which copy is older is decided
         var newer = _a.Clipboard.CopyText("same words");
         await Until(() => _b.History.Contains(newer.Id) && _b.History.Contains(older.Id), "both copies on B");
         Assert.Equal([older.Id], _a.Sync.FindDuplicateItemIds());
