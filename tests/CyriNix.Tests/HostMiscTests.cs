@@ -37,9 +37,11 @@ public class HostMiscTests(WakeHosts hosts) : IClassFixture<WakeHosts>
     [Fact]
     public async Task Changes_a_peers_display_name()
     {
-        var answer = await A.CallAsync("update_peer_settings", new() { ["peer"] = B.Id, ["settings"] = new Dictionary<string, string> { ["display-name"] = "B-renamed" } });
+        var settings = new Dictionary<string, string> { ["display-name"] = "B-renamed", ["max-history-items"] = "many" };
+        var answer = await A.CallAsync("update_peer_settings", new() { ["peer"] = B.Id, ["settings"] = settings });
         Assert.Equal("B-renamed", B.Host.LocalDisplayName);
-        Assert.Contains("display-name", answer.ToString());
+        Assert.Equal("display-name", Assert.Single(answer.GetProperty("applied").EnumerateArray()).GetString());
+        Assert.Equal("must-be-an-integer", HostDevice.Text(answer.GetProperty("rejected"), "max-history-items"));
     }
 
     [Fact]
@@ -93,7 +95,7 @@ public class HostMiscTests(WakeHosts hosts) : IClassFixture<WakeHosts>
         var sent = await A.CallAsync("wake_peer", new() { ["peer"] = B.Id, ["wait_seconds"] = 0 });
         Assert.Equal(3, sent.GetProperty("packetsSent").GetInt32());
         Assert.StartsWith("Sent Wake-on-LAN packets to ", HostDevice.Text(sent, "summary"));
-        var packet = (await hosts.WakeReceiver.ReceiveAsync()).Buffer;
+        var packet = (await hosts.WakeReceiver.ReceiveAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5))).Buffer;
         Assert.Equal([.. Enumerable.Repeat((byte)0xFF, 6), .. Enumerable.Repeat<byte[]>([0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0x01], 16).SelectMany(m => m)], packet);
     }
 
