@@ -95,7 +95,7 @@ public class HostMiscTests(WakeHosts hosts) : IClassFixture<WakeHosts>
         var sent = await A.CallAsync("wake_peer", new() { ["peer"] = B.Id, ["wait_seconds"] = 0 });
         Assert.Equal(3, sent.GetProperty("packetsSent").GetInt32());
         Assert.StartsWith("Sent Wake-on-LAN packets to ", HostDevice.Text(sent, "summary"));
-        var packet = (await hosts.WakeReceiver.ReceiveAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5))).Buffer;
+        var packet = (await hosts.WakeReceiver.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(5))).Buffer;
         Assert.Equal([.. Enumerable.Repeat((byte)0xFF, 6), .. Enumerable.Repeat<byte[]>([0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0x01], 16).SelectMany(m => m)], packet);
     }
 
