@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using CyriNix.Core.Business;
+using CyriNix.Core.Services;
 using SwarmCore.Agent.BusinessDispatch;
 using Xunit;
 
@@ -75,6 +76,9 @@ public class BusinessTests(BusinessTests.Fixture f) : IClassFixture<BusinessTest
         private HttpClient _client = null!;
         private BusinessDeviceReceiver? _receiver;
         private int _port;
+
+        /// <summary>B's agent bridge on, so it takes work from A.</summary>
+        protected override void Configure(CyriNixHostOptions options) => options.EnableAgentBridgeByDefault = true;
 
         public new async Task InitializeAsync()
         {
