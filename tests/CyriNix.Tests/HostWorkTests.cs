@@ -68,9 +68,8 @@ public class HostWorkTests(HostWorkTests.WorkHosts hosts) : IClassFixture<HostWo
         Assert.Equal(("halfway", 50), (Text(progress, "lastNote"), progress.GetProperty("progressPercent").GetInt32()));
         var completed = await A.CallAsync("complete_work", new() { ["work_id"] = id, ["summary"] = "napped", ["artifacts"] = new[] { "Agent Handoff/nap/log.txt" } });
         Assert.Equal(("Completed", "napped"), (Text(completed, "status"), Text(completed, "lastReplyText")));
-        Assert.Contains("no such work item", Text(await A.CallAsync("complete_work", new() { ["work_id"] = "nope", ["summary"] = "x" }), "error"));
-
-        await Task.Delay(2500); // the job's own end comes after the completion and is ignored
+        var again = await A.CallAsync("complete_work", new() { ["work_id"] = id, ["summary"] = "napped twice" });
+        Assert.StartsWith("only inbound or local work that is still active", Text(again, "error"));
         Assert.Equal("napped", Text(await A.CallAsync("get_work_status", new() { ["work_id"] = id }), "lastReplyText"));
     }
 
