@@ -63,6 +63,10 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         Assert.NotNull(local.CSharp);
         Assert.Contains(local.Readiness!.Checks, c => c.Id == "agent-providers");
         Assert.Contains(local.Readiness.Checks, c => c.Id == "folder");
+        f.H.Settings.AgentCSharpEnabled = false;
+        var withoutCSharp = (await f.H.AgentCapabilities.GetLocalAsync()).CSharp!;
+        f.H.Settings.AgentCSharpEnabled = true;
+        Assert.Equal((false, "disabled"), (withoutCSharp.Available, withoutCSharp.Status));
 
         var remote = await f.A.Host.AgentCapabilities.GetPeerAsync(f.B.Id);
         Assert.Equal((f.B.Id, true), (remote.DeviceId, remote.Jobs.Single(j => j.JobId == "hello").Available));
