@@ -159,6 +159,7 @@ public static class HttpMini
         404 => "Not Found",
         409 => "Conflict",
         422 => "Unprocessable Entity",
+        429 => "Too Many Requests",
         501 => "Not Implemented",
         _ => status >= 500 ? "Internal Server Error" : "Status",
     };
