@@ -32,23 +32,26 @@ public static class HttpMini
     /// </summary>
     public static async Task<Request?> ReadRequestAsync(Stream stream, CancellationToken ct)
     {
-        var head = new List<byte>();
-        var one = new byte[1];
-        // The head is read a byte at a time so nothing of the body is consumed before its length is known.
-        while (head.Count < 4 || head[^4] != '\r' || head[^3] != '\n' || head[^2] != '\r' || head[^1] != '\n')
+        // The head is read line by line, a byte at a time, so nothing of the body is consumed
+        // before its length is known. It ends at the first empty line.
+        var lines = new List<string>();
+        var headBytes = 0;
+        for (var line = await ReadLineAsync(stream, ct).ConfigureAwait(false); line != string.Empty;
+             line = await ReadLineAsync(stream, ct).ConfigureAwait(false))
         {
-            if (head.Count >= MaxHeaderBytes || await stream.ReadAsync(one, ct).ConfigureAwait(false) == 0)
+            if (line is null || (headBytes += line.Length + 2) > MaxHeaderBytes)
                 return null;
-            head.Add(one[0]);
+            lines.Add(line);
         }
+        if (lines.Count == 0)
+            return null;
 
-        var lines = Encoding.ASCII.GetString(head.ToArray()).Split("\r\n");
         var requestLine = lines[0].Split(' ');
         if (requestLine.Length != 3 || !requestLine[2].StartsWith("HTTP/1.", StringComparison.Ordinal))
             return null;
 
         var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        foreach (var line in lines.Skip(1).Where(l => l.Length > 0))
+        foreach (var line in lines.Skip(1))
         {
             var colon = line.IndexOf(':');
             if (colon <= 0) return null;
