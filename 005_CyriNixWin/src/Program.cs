@@ -217,6 +217,8 @@ namespace CyriNix.Win
                     }
                 }
 
+                // Crashes from here on are spooled; the host sends them on its next start.
+                CyriNixCrashReporter.InstallProcessHandlers(dataDirectory);
                 // Blocks until the tray context ends its message loop; the lease is held until
                 // then.
                 Application.Run(new TrayAppContext(args, paths, headless));

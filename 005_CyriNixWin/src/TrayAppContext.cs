@@ -1,9 +1,10 @@
 /*
  * The tray application context: the running app once the licence check has passed. It creates the
- * host with the Windows device platform and clipboard monitor, starts them, marks the watchdog's
- * expected-running state and serves the SendToLauncher channel for later launches. A desktop
- * launch shows a tray icon whose Quit stops everything and clears the expected-running state; a
- * headless one has no icon and ends when a desktop launch asks it to step aside.
+ * host with the Windows device platform, the clipboard monitor and the MCP and agent bridges on,
+ * starts them, marks the watchdog's expected-running state, clears its restart count and serves
+ * the SendToLauncher channel for later launches. A desktop launch shows a tray icon whose Quit
+ * stops everything and clears the expected-running state; a headless one has no icon and ends when
+ * a desktop launch asks it to step aside.
  */
 using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
@@ -47,6 +48,8 @@ internal sealed partial class TrayAppContext : ApplicationContext
             Platform = "windows",
             Headless = headless,
             DevicePlatform = new WindowsDevicePlatform(_log),
+            EnableAgentBridgeByDefault = true,
+            EnableMcpBridgeByDefault = true,
         };
         _monitor = new WindowsClipboardMonitor(
             _loggers.CreateLogger<WindowsClipboardMonitor>(),
@@ -75,6 +78,7 @@ internal sealed partial class TrayAppContext : ApplicationContext
             await _host.StartAsync(_stopping.Token);
             await _monitor.StartAsync(_stopping.Token);
             KeepRunningWatchdog.MarkExpectedRunning();
+            KeepRunningWatchdog.MarkHealthy();
             OnRequest(launch);
         }
         catch (Exception ex) when (!_stopping.IsCancellationRequested)
