@@ -51,7 +51,7 @@ public class SettingsTests : IDisposable
 
         Assert.Null(Run(output, "--minimized"));
         Assert.Equal(0, Run(output, "--allow-checkout", repo, "--allow-peer", "Laptop", "--branch", "main"));
-        Assert.Equal(0, Run(output, "--allow-checkout", repo, "--branch=dev,main"));
+        Assert.Equal(0, Run(output, "--allow-checkout=" + repo, "--branch=dev,main"));
         Assert.Equal(0, Run(output = new StringWriter(), "--list-checkouts"));
         Assert.Equal($"repo: {repo} enabled=True peers=[dev-laptop] branches=[main, dev] job=repo-script-repo", output.ToString().Trim());
 

@@ -374,10 +374,16 @@ public sealed class AgentMessageStore : IDisposable
                 read.CommandText = """
 
                     SELECT message_id, peer_device_id, peer_display_name, conversation_id, correlation_id, kind, text, lane_version, received_utc_ms
-                    FROM agent_inbox WHERE drained = 0 AND ($conversation IS NULL OR conversation_id = $conversation)
-                    ORDER BY received_utc_ms ASC
+                    FROM agent_inbox WHERE drained = 0 ORDER BY received_utc_ms ASC
                     """;
-                read.Parameters.AddWithValue("$conversation", (object?)conversationId ?? DBNull.Value);
+                if (conversationId is not null)
+                {
+                    read.CommandText = """
+                        SELECT message_id, peer_device_id, peer_display_name, conversation_id, correlation_id, kind, text, lane_version, received_utc_ms
+                        FROM agent_inbox WHERE drained = 0 AND conversation_id = $conversation ORDER BY received_utc_ms ASC
+                        """;
+                    read.Parameters.AddWithValue("$conversation", conversationId);
+                }
                 using var reader = read.ExecuteReader();
                 while (reader.Read())
                 {
@@ -399,8 +405,12 @@ public sealed class AgentMessageStore : IDisposable
             if (rows.Count > 0)
             {
                 using var mark = _connection.CreateCommand();
-                mark.CommandText = "UPDATE agent_inbox SET drained = 1 WHERE drained = 0 AND ($conversation IS NULL OR conversation_id = $conversation)";
-                mark.Parameters.AddWithValue("$conversation", (object?)conversationId ?? DBNull.Value);
+                mark.CommandText = "UPDATE agent_inbox SET drained = 1 WHERE drained = 0";
+                if (conversationId is not null)
+                {
+                    mark.CommandText = "UPDATE agent_inbox SET drained = 1 WHERE drained = 0 AND conversation_id = $conversation";
+                    mark.Parameters.AddWithValue("$conversation", conversationId);
+                }
                 mark.ExecuteNonQuery();
             }
 

@@ -22,8 +22,8 @@ public static class CyriNixCommandLine
 
     /// <summary>True when the args are a CyriNix maintenance command (i.e. not a normal startup request).</summary>
     public static bool IsMaintenanceCommand(string[] args) => args.Any(a =>
-        string.Equals(a, AllowCheckoutSwitch, StringComparison.OrdinalIgnoreCase)
-        || string.Equals(a, ListCheckoutsSwitch, StringComparison.OrdinalIgnoreCase));
+        string.Equals(a.Split('=', 2)[0], AllowCheckoutSwitch, StringComparison.OrdinalIgnoreCase)
+        || string.Equals(a.Split('=', 2)[0], ListCheckoutsSwitch, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// Handles the maintenance commands. Returns null when the args don't name one (caller should continue
