@@ -74,7 +74,6 @@ public class BusinessTests(BusinessTests.Fixture f) : IClassFixture<BusinessTest
         private readonly Dictionary<string, DateTimeOffset> _expiry = [];
         private X509Certificate2 _certificate = null!;
         private HttpClient _client = null!;
-        private BusinessDeviceReceiver? _receiver;
         private int _port;
 
         /// <summary>B's agent bridge on, so it takes work from A.</summary>
@@ -85,9 +84,11 @@ public class BusinessTests(BusinessTests.Fixture f) : IClassFixture<BusinessTest
             await base.InitializeAsync();
             File.WriteAllText(Path.Combine(B.DataDirectory, "jobs.json"), """[{ "id": "hello", "command": "/bin/echo hello" }]""");
 
+            // A subject of its own, which no system certificate shares, so the chain is built from this one.
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest($"CN=CyriNix business test {Guid.NewGuid():N}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
+            names.AddIpAddress(IPAddress.Loopback);
             names.AddDnsName("localhost");
             request.CertificateExtensions.Add(names.Build());
             request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension([new Oid("1.3.6.1.5.5.7.3.1")], false));
@@ -100,21 +101,8 @@ public class BusinessTests(BusinessTests.Fixture f) : IClassFixture<BusinessTest
             }
 
             var (status, started) = await A.HttpAsync(HttpMethod.Post, "/v1/business/https", new { certificateThumbprint = _certificate.Thumbprint, port = 0 });
-            if (status == HttpStatusCode.OK)
-                _port = started.GetProperty("port").GetInt32();
-            else
-            {
-                // Some Linux runtimes ignore the user's Root store, so the receiver's "valid only"
-                // lookup refuses the certificate (422); then the receiver is built as the host
-                // builds it and started with the certificate from the user's My store.
-                Assert.Equal(HttpStatusCode.UnprocessableEntity, status);
-                using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadOnly);
-                using var mine = store.Certificates.Find(X509FindType.FindByThumbprint, _certificate.Thumbprint, false)[0];
-                _receiver = new BusinessDeviceReceiver(A.DataDirectory, A.Id, A.Host.Messaging, A.Host.Peers, A.Host.AgentCapabilities.GetPeerAsync);
-                _receiver.Start(mine, 0);
-                _port = _receiver.Port;
-            }
+            Assert.True(status == HttpStatusCode.OK, started.ToString());
+            _port = started.GetProperty("port").GetInt32();
             _client = new HttpClient(new HttpClientHandler
             {
                 ServerCertificateCustomValidationCallback = (_, presented, _, _) => presented?.Thumbprint == _certificate.Thumbprint,
@@ -124,7 +112,6 @@ public class BusinessTests(BusinessTests.Fixture f) : IClassFixture<BusinessTest
         public new async Task DisposeAsync()
         {
             _client?.Dispose();
-            if (_receiver is not null) await _receiver.DisposeAsync();
             await base.DisposeAsync();
             foreach (var name in new[] { StoreName.My, StoreName.Root })
             {
