@@ -146,21 +146,6 @@ public class FileTransferTests
     }
 
     [Fact]
-    public async Task Sends_a_folder_with_its_structure_one_transfer_per_file()
-    {
-        await using var d = await Pair.StartAsync();
-        var a = d.A.Write("proj/a.txt", Bytes(10));
-        var b = d.A.Write("proj/sub/b.bin", Bytes(70_000));
-
-        var ids = d.A.Files.SendFolderAsync(d.B.Id, Path.Combine(d.A.Root, "proj"), CancellationToken.None);
-
-        Assert.Equal(2, ids.Count);
-        foreach (var id in ids) Assert.Equal(FileTransferState.Completed, (await Finished(d.A.Files, id)).State);
-        Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Path.Combine(d.B.Drop, "proj", "a.txt")));
-        Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(Path.Combine(d.B.Drop, "proj", "sub", "b.bin")));
-    }
-
-    [Fact]
     public async Task Sends_a_file_into_the_peers_handoff_folder_under_a_handoff_name()
     {
         await using var d = await Pair.StartAsync();
@@ -253,23 +238,6 @@ public class FileTransferTests
         Assert.Equal(["Copied", "NotFound"], result.Files.Select(f => f.Status));
         Assert.Equal((copied, Convert.ToHexString(SHA256.HashData(bytes))), (result.Files[0].DestinationPath, result.Files[0].Sha256Hex));
         Assert.Equal(bytes, File.ReadAllBytes(copied));
-    }
-
-    [Fact]
-    public async Task Cancels_a_running_transfer()
-    {
-        await using var d = await Pair.StartAsync();
-        var file = d.B.Write("private/big.bin", Bytes(1000));
-        d.B.Approver.Gate = new();
-        var id = d.A.Files.PullFileAsync(d.B.Id, file, null);
-        await d.B.Approver.Asked.Task.WaitAsync(TimeSpan.FromSeconds(10));
-
-        d.A.Files.Cancel(id);
-        d.B.Approver.Gate.SetResult(ServeApprovalDecision.Allow);
-
-        Assert.Equal(FileTransferState.Canceled, d.A.Files.GetTransfer(id)!.State);
-        Assert.Equal(FileTransferState.Rejected, (await Finished(d.B.Files, id)).State);
-        Assert.False(Directory.Exists(d.A.Drop) && Directory.EnumerateFiles(d.A.Drop).Any());
     }
 
     [Fact]

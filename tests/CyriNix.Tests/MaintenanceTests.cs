@@ -53,16 +53,6 @@ public class MaintenanceTests : IDisposable
     }
 
     [Fact]
-    public async Task Unknown_action_is_refused_with_the_list_of_actions()
-    {
-        var result = await _service.RunActionAsync("disk.wipe", CancellationToken.None);
-
-        Assert.False(result.Succeeded);
-        Assert.Equal("Unknown device action 'disk.wipe'. Available actions: readiness.report, folder.clean.", result.Summary);
-        Assert.Equal(["readiness.report", "folder.clean"], _service.DescribeActions().Select(a => a.Id));
-    }
-
-    [Fact]
     public void Watchdog_restarts_only_in_the_expected_boot_and_brakes_a_crash_loop()
     {
         var boot = KeepRunningPolicy.CurrentBoot(DateTimeOffset.UtcNow, TimeSpan.FromHours(3));

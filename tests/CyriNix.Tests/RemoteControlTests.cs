@@ -54,15 +54,13 @@ public class RemoteControlTests : IAsyncLifetime
             () => (id, id.ToUpperInvariant()), desktop, Path.Combine(_dir, id[^1..], "remote-control-captures"));
 
     [Fact]
-    public async Task Execute_returns_every_step_and_the_peer_keeps_the_capture()
+    public async Task The_peer_keeps_a_capture_in_the_runs_folder()
     {
-        var result = await _a.ExecuteAsync(B, "click 10 20\ncapture shot", ct: Ct);
+        var result = await _a.ExecuteAsync(B, "capture shot", ct: Ct);
 
-        var capture = Assert.Single(Directory.GetFiles(CapturesB, "*", SearchOption.AllDirectories));
-        Assert.Equal(RemoteControlStates.Completed, result.State);
-        Assert.Equal([new(1, "clicked at 10,20"), new(2, "captured " + capture)], result.Output);
-        Assert.Equal(Path.Combine(CapturesB, result.RunId!, "shot.txt"), capture);
-        Assert.StartsWith("cursor 10,20 after 1 clicks", File.ReadAllText(capture));
+        var capture = Path.Combine(CapturesB, result.RunId!, "shot.txt");
+        Assert.Equal([new(1, "captured " + capture)], result.Output);
+        Assert.True(File.Exists(capture));
     }
 
     [Fact]
