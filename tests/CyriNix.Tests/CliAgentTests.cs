@@ -96,15 +96,17 @@ public class CliAgentTests : IDisposable
     [Fact]
     public async Task Command_line_profile_runs_its_command_with_the_prompt_and_work_environment_but_no_api_keys()
     {
-        Environment.SetEnvironmentVariable("GROK_API_KEY", "sk-must-not-reach-the-agent");
         var agent = Script("agent", """
             printf 'work=%s peer=%s key=%s\n' "$CYRINIX_WORK_ID" "$CYRINIX_PEER_DISPLAY_NAME" "${GROK_API_KEY:-none}"
             printf '%s\n' "$1" | grep -A1 '^Goal:'
             """);
 
         Profile("agent", agent);
+        var saved = Environment.GetEnvironmentVariable("GROK_API_KEY");
+        Environment.SetEnvironmentVariable("GROK_API_KEY", "sk-must-not-reach-the-agent");
 
-        Assert.Equal("work=w-14 peer=Desk key=none\nGoal:\ntidy the notes", await Run("tidy the notes", "agent"));
+        try { Assert.Equal("work=w-14 peer=Desk key=none\nGoal:\ntidy the notes", await Run("tidy the notes", "agent")); }
+        finally { Environment.SetEnvironmentVariable("GROK_API_KEY", saved); }
     }
 
     [Fact]
