@@ -95,7 +95,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
     }
 
     [Fact]
-    public async Task A_device_order_runs_its_action_for_a_trusted_peer_only_and_an_unknown_action_is_refused_with_the_list()
+    public async Task A_device_order_runs_for_a_trusted_peer_only_an_api_model_picks_its_action_from_the_goal_and_an_unknown_action_is_refused_with_the_list()
     {
         File.WriteAllText(Path.Combine(f.Folder, "left.tmp"), "x");
         var order = new SwarmWorkRequestBody { Goal = "Clean up", DeviceAction = FolderDevicePlatform.CleanActionId };
@@ -105,8 +105,14 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
         var peer = f.H.Peers.Get(f.A.Id)!;
         peer.TrustedForFileServe = true;
         f.H.Peers.Upsert(peer);
-        var done = await f.AssignAsync(order);
-        Assert.Equal(("Completed", $"Deleted 1 leftover file(s) from {f.Folder}."), (done.Status, done.LastReplyText));
+        foreach (var kind in new[] { "openai-chat-compatible", "anthropic" })
+        {
+            File.WriteAllText(Path.Combine(f.Folder, "left.tmp"), "x");
+            var key = f.Profile(kind, kind);
+            var done = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Clear the leftover files with folder.clean", ExecutionMode = "device", RequestedProviderId = kind });
+            Assert.Equal(("Completed", $"Deleted 1 leftover file(s) from {f.Folder}."), (done.Status, done.LastReplyText));
+            Assert.Contains(f.Api.Calls, c => c.Api == kind && c.Key == key && c.Prompt.Contains("folder.clean: Delete the leftover .tmp files"));
+        }
 
         var unknown = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Fly", DeviceAction = "drone.fly" });
         Assert.Contains("Unknown device action 'drone.fly'. Available actions: readiness.report, folder.clean.", unknown.LastError);

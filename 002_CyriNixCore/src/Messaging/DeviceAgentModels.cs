@@ -1,9 +1,11 @@
 /*
- * The local model this device's own lanes talk to: the tool worker (profiles of kind "ollama") and
- * the device agent, which asks it to pick a maintenance action. FromProfile gives a chat client for a
- * local-model profile's endpoint and model, and null for any other profile. The client posts one
- * non-streaming Ollama chat request (the conversation so far and, when given, the tools the model may
- * call) and reads back the model's text and tool calls.
+ * The models this device's own lanes talk to: the tool worker (profiles of kind "ollama") and the
+ * device agent, which asks one to pick a maintenance action. FromProfile gives a chat client for a
+ * local-model profile's endpoint and model; for an Anthropic, OpenAI-compatible or OpenAI responses
+ * profile, that profile's own agent handler (its endpoint, model and stored credential), whose text
+ * reply is the answer; and null for any other profile. The chat client posts one non-streaming
+ * Ollama chat request (the conversation so far and, when given, the tools the model may call) and
+ * reads back the model's text and tool calls.
  */
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
@@ -12,19 +14,29 @@ using SwarmCore.LlmRouting.Services;
 
 namespace CyriNix.Core.Messaging;
 
-/// <summary>A chat client and the model it asks.</summary>
-public sealed record DeviceAgentModel(LocalModelChat Provider, string Model);
+/// <summary>A local chat client and the model it asks, or (Provider null) an API profile's agent handler.</summary>
+public sealed record DeviceAgentModel(LocalModelChat? Provider, string Model, IInboundMessageHandler? Api = null);
 
 public static class DeviceAgentModels
 {
-    /// <summary>The local model a profile names, or null when the profile is not a local model.</summary>
-    public static DeviceAgentModel? FromProfile(AgentProviderProfile? profile, ILoggerFactory loggerFactory)
-        => profile is { Kind: "ollama" }
-            ? new DeviceAgentModel(
-                new LocalModelChat(string.IsNullOrWhiteSpace(profile.Endpoint) ? OllamaAgentHandler.DefaultEndpoint : profile.Endpoint.Trim().TrimEnd('/'),
-                    loggerFactory.CreateLogger<LocalModelChat>()),
-                string.IsNullOrWhiteSpace(profile.Model) ? OllamaAgentHandler.DefaultModel : profile.Model.Trim())
-            : null;
+    /// <summary>How long the device agent waits for the model's answer.</summary>
+    public static readonly TimeSpan AnswerTimeout = TimeSpan.FromMinutes(2);
+
+    /// <summary>The local model or model API a profile names, or null when it names neither.</summary>
+    public static DeviceAgentModel? FromProfile(AgentProviderProfile? profile, ILoggerFactory loggerFactory) => profile?.Kind switch
+    {
+        "ollama" => new DeviceAgentModel(
+            new LocalModelChat(string.IsNullOrWhiteSpace(profile.Endpoint) ? OllamaAgentHandler.DefaultEndpoint : profile.Endpoint.Trim().TrimEnd('/'),
+                loggerFactory.CreateLogger<LocalModelChat>()),
+            string.IsNullOrWhiteSpace(profile.Model) ? OllamaAgentHandler.DefaultModel : profile.Model.Trim()),
+        "anthropic" => new DeviceAgentModel(null, profile.Model, new AnthropicAgentHandler(profile.Endpoint, profile.Model,
+            profile.RawCredential, profile.CredentialEnvironmentVariable, AnswerTimeout, loggerFactory.CreateLogger<AnthropicAgentHandler>())),
+        "openai-chat-compatible" => new DeviceAgentModel(null, profile.Model, new OpenAiChatCompatibleAgentHandler(profile.Endpoint, profile.Model,
+            profile.RawCredential, profile.CredentialEnvironmentVariable, AnswerTimeout, loggerFactory.CreateLogger<OpenAiChatCompatibleAgentHandler>())),
+        "openai-responses" => new DeviceAgentModel(null, profile.Model, new OpenAiAgentHandler(profile.Endpoint, profile.Model,
+            profile.RawCredential, profile.CredentialEnvironmentVariable, AnswerTimeout, loggerFactory.CreateLogger<OpenAiAgentHandler>())),
+        _ => null,
+    };
 }
 
 /// <summary>One answer of the model: its text, and the tools it asks to call (name and arguments).</summary>
