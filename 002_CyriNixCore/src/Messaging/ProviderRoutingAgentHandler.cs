@@ -368,15 +368,7 @@ public sealed class ProviderRoutingAgentHandler : IProgressAwareInboundMessageHa
                     _loggerFactory.CreateLogger<CommandLineAgentHandler>(),
                     repairExecutable: failed => _providerManager.RepairExecutable(profile.Id, failed)),
             "ollama" => CreateToolWorker(profile, message),
-            "openai-responses" => new OpenAiAgentHandler(
-                profile.Endpoint, profile.Model, credential, credentialEnvironmentVariable, _timeout,
-                _loggerFactory.CreateLogger<OpenAiAgentHandler>()),
-            "openai-chat-compatible" => new OpenAiChatCompatibleAgentHandler(
-                profile.Endpoint, profile.Model, credential, credentialEnvironmentVariable, _timeout,
-                _loggerFactory.CreateLogger<OpenAiChatCompatibleAgentHandler>()),
-            "anthropic" => new AnthropicAgentHandler(
-                profile.Endpoint, profile.Model, credential, credentialEnvironmentVariable, _timeout,
-                _loggerFactory.CreateLogger<AnthropicAgentHandler>()),
+            "openai-responses" or "openai-chat-compatible" or "anthropic" => CreateApiHandler(profile, _timeout, _loggerFactory)!,
             "gemini" => new GeminiAgentHandler(
                 profile.Endpoint, profile.Model, credential, credentialEnvironmentVariable, _timeout,
                 _loggerFactory.CreateLogger<GeminiAgentHandler>()),
@@ -386,6 +378,21 @@ public sealed class ProviderRoutingAgentHandler : IProgressAwareInboundMessageHa
                 repairExecutable: failed => _providerManager.RepairExecutable(profile.Id, failed))
         };
     }
+
+    /// <summary>The handler for a model-API profile (OpenAI responses, OpenAI-compatible chat, Anthropic), or null for any other kind.</summary>
+    internal static IInboundMessageHandler? CreateApiHandler(AgentProviderProfile profile, TimeSpan timeout, ILoggerFactory loggerFactory) => profile.Kind switch
+    {
+        "openai-responses" => new OpenAiAgentHandler(
+            profile.Endpoint, profile.Model, profile.RawCredential, profile.CredentialEnvironmentVariable, timeout,
+            loggerFactory.CreateLogger<OpenAiAgentHandler>()),
+        "openai-chat-compatible" => new OpenAiChatCompatibleAgentHandler(
+            profile.Endpoint, profile.Model, profile.RawCredential, profile.CredentialEnvironmentVariable, timeout,
+            loggerFactory.CreateLogger<OpenAiChatCompatibleAgentHandler>()),
+        "anthropic" => new AnthropicAgentHandler(
+            profile.Endpoint, profile.Model, profile.RawCredential, profile.CredentialEnvironmentVariable, timeout,
+            loggerFactory.CreateLogger<AnthropicAgentHandler>()),
+        _ => null,
+    };
 
     private string ResolveWorkingDirectory(AgentProviderProfile profile)
     {

@@ -21,9 +21,9 @@ public static class CyriNixCommandLine
     public const string ListCheckoutsSwitch = "--list-checkouts";
 
     /// <summary>True when the args are a CyriNix maintenance command (i.e. not a normal startup request).</summary>
-    public static bool IsMaintenanceCommand(string[] args) => args.Any(a =>
-        string.Equals(a.Split('=', 2)[0], AllowCheckoutSwitch, StringComparison.OrdinalIgnoreCase)
-        || string.Equals(a.Split('=', 2)[0], ListCheckoutsSwitch, StringComparison.OrdinalIgnoreCase));
+    public static bool IsMaintenanceCommand(string[] args) => args.Select(a => a.Split('=', 2)[0]).Any(name =>
+        string.Equals(name, AllowCheckoutSwitch, StringComparison.OrdinalIgnoreCase)
+        || string.Equals(name, ListCheckoutsSwitch, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// Handles the maintenance commands. Returns null when the args don't name one (caller should continue
