@@ -95,7 +95,7 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
     }
 
     [Fact]
-    public async Task A_device_order_runs_for_a_trusted_peer_only_an_api_model_picks_its_action_from_the_goal_and_an_unknown_action_is_refused_with_the_list()
+    public async Task A_device_order_runs_for_a_trusted_peer_only_an_api_model_or_with_no_provider_named_and_no_api_key_the_local_model_picks_its_action_from_the_goal_and_an_unknown_action_is_refused_with_the_list()
     {
         File.WriteAllText(Path.Combine(f.Folder, "left.tmp"), "x");
         var order = new SwarmWorkRequestBody { Goal = "Clean up", DeviceAction = FolderDevicePlatform.CleanActionId };
@@ -113,6 +113,13 @@ public sealed class ProviderTests(ProviderTests.Fixture f) : IClassFixture<Provi
             Assert.Equal(("Completed", $"Deleted 1 leftover file(s) from {f.Folder}."), (done.Status, done.LastReplyText));
             Assert.Contains(f.Api.Calls, c => c.Api == kind && c.Key == key && c.Prompt.Contains("folder.clean: Delete the leftover .tmp files"));
         }
+
+        f.ResetProfiles();
+        f.H.Settings.UpsertAgentProviderProfile(new AgentProviderProfile { Id = "ollama", DisplayName = "Ollama", Kind = "ollama", Endpoint = f.Api.BaseUrl, Model = "tiny" });
+        File.WriteAllText(Path.Combine(f.Folder, "left.tmp"), "x");
+        var local = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Clear the leftover files with folder.clean", ExecutionMode = "device" });
+        Assert.Equal(("Completed", $"Deleted 1 leftover file(s) from {f.Folder}."), (local.Status, local.LastReplyText));
+        Assert.Contains(f.Api.Calls, c => c.Api == "ollama" && c.Prompt.Contains("folder.clean"));
 
         var unknown = await f.AssignAsync(new SwarmWorkRequestBody { Goal = "Fly", DeviceAction = "drone.fly" });
         Assert.Contains("Unknown device action 'drone.fly'. Available actions: readiness.report, folder.clean.", unknown.LastError);

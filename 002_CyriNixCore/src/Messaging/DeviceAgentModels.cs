@@ -2,8 +2,8 @@
  * The models this device's own lanes talk to: the tool worker (profiles of kind "ollama") and the
  * device agent, which asks one to pick a maintenance action. FromProfile gives a chat client for a
  * local-model profile's endpoint and model; for an Anthropic, OpenAI-compatible or OpenAI responses
- * profile, the agent handler that the provider router builds for it (its endpoint, model and stored
- * credential), whose text reply is the answer; and null for any other profile. The chat client posts one non-streaming
+ * profile whose key is set, the agent handler that the provider router builds for it (its endpoint, model
+ * and stored credential), whose text reply is the answer; and null for any other profile. The chat client posts one non-streaming
  * Ollama chat request (the conversation so far and, when given, the tools the model may call) and
  * reads back the model's text and tool calls.
  */
@@ -29,7 +29,8 @@ public static class DeviceAgentModels
             new LocalModelChat(string.IsNullOrWhiteSpace(profile.Endpoint) ? OllamaAgentHandler.DefaultEndpoint : profile.Endpoint.Trim().TrimEnd('/'),
                 loggerFactory.CreateLogger<LocalModelChat>()),
             string.IsNullOrWhiteSpace(profile.Model) ? OllamaAgentHandler.DefaultModel : profile.Model.Trim()),
-        _ => profile is not null && ProviderRoutingAgentHandler.CreateApiHandler(profile, AnswerTimeout, loggerFactory) is { } api
+        _ => profile is not null && LocalAgentProviderManager.KeyProblem(profile) is null
+             && ProviderRoutingAgentHandler.CreateApiHandler(profile, AnswerTimeout, loggerFactory) is { } api
             ? new DeviceAgentModel(null, profile.Model, api)
             : null,
     };
