@@ -343,7 +343,9 @@ CREATE TABLE IF NOT EXISTS business_operations(account_id TEXT NOT NULL, operati
                 }, timeout.Token).ConfigureAwait(false);
                 var request = await HttpMini.ReadRequestAsync(stream, timeout.Token).ConfigureAwait(false);
                 if (request is null) return;
-                var response = await RouteAsync(request, timeout.Token).ConfigureAwait(false);
+                (int Status, string Body) response;
+                try { response = await RouteAsync(request, timeout.Token).ConfigureAwait(false); }
+                catch (Exception ex) when (ex is not OperationCanceledException) { response = (500, "{}"); }
                 await HttpMini.WriteResponseAsync(stream, response.Status, response.Body, timeout.Token).ConfigureAwait(false);
             }
             catch (Exception) { }
