@@ -173,6 +173,7 @@ public sealed class ChunkAssembler
 
     private void EnsureBudget(long incoming)
     {
+        if (incoming > TotalMemoryBudgetBytes) return; // can never fit; evicting would free nothing useful
         // Two concurrent RegisterManifest callers (multi-peer tray, or a late-joining peer) must
         // not both observe free=budget and over-commit, so the eviction loop is serialised.
         lock (_budgetLock)
