@@ -32,7 +32,14 @@ public sealed class LocalControlToken
         };
 
         var path = PathFor(dataDirectory);
-        File.WriteAllText(path, JsonSerializer.Serialize(token));
+        if (File.Exists(path)) File.Delete(path);
+        var options = new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write };
+        if (!OperatingSystem.IsWindows()) options.UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite;
+        using (var stream = new FileStream(path, options))
+        using (var writer = new StreamWriter(stream))
+        {
+            writer.Write(JsonSerializer.Serialize(token));
+        }
         TryRestrictPermissions(path);
         return token;
     }
