@@ -191,7 +191,15 @@ public sealed class FileStreamReceiver : IDisposable
     }
 
     /// <summary>Close the handle but keep the partial file for resume by a later <see cref="FileStreamReceiver"/>. Idempotent.</summary>
-    public void Suspend() => CloseHandle();
+    public void Suspend()
+    {
+        // Trim to the contiguous prefix so a later Begin() does not count gaps as received.
+        if (_handle is not null)
+        {
+            try { RandomAccess.SetLength(_handle, HighWater()); } catch (IOException) { }
+        }
+        CloseHandle();
+    }
 
     // ---- internals ----
 
