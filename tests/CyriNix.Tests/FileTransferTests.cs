@@ -254,10 +254,13 @@ public class FileTransferTests
         File.WriteAllBytes(partial, bytes[..(3 * 1024 * 1024)]);
 
         var resumed = await Finished(d.A.Files, d.A.Files.SendFileAsync(d.B.Id, source));
+        // A partial cut inside a chunk resumes from its exact length.
+        File.WriteAllBytes(partial, bytes[..(3 * 1024 * 1024 + 1000)]);
+        var midChunk = await Finished(d.A.Files, d.A.Files.SendFileAsync(d.B.Id, source));
 
         Assert.Equal(FileTransferState.Failed, foreign.State);
         Assert.Equal("sha256-mismatch", (await Finished(d.B.Files, foreign.TransferId)).Error);
-        Assert.Equal(FileTransferState.Completed, resumed.State);
+        Assert.Equal((FileTransferState.Completed, FileTransferState.Completed), (resumed.State, midChunk.State));
         Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(d.B.Drop, "video.mp4")));
         Assert.False(File.Exists(partial));
     }

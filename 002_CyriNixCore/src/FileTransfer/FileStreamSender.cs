@@ -245,7 +245,8 @@ public sealed class FileStreamSender
 
                 // Already-acked bytes (resume) are read to keep the hash streaming, but
                 // not transmitted.
-                if (offset < resumeFrom) { offset += read; continue; }
+                if (offset + read <= resumeFrom) { offset += read; continue; }
+                var skip = (int)Math.Max(0, resumeFrom - offset);
 
                 // Never send past the credit window — wait for an ack first.
                 while (offset - Interlocked.Read(ref ackedBytes) >= credit && readerFault is null)
@@ -261,9 +262,9 @@ public sealed class FileStreamSender
                 var chunk = new FileChunkBody
                 {
                     TransferId = transferId,
-                    Offset = offset,
-                    DataBase64 = Convert.ToBase64String(buffer.AsSpan(0, read)),
-                    Crc32 = Crc32.Compute(buffer.AsSpan(0, read)),
+                    Offset = offset + skip,
+                    DataBase64 = Convert.ToBase64String(buffer.AsSpan(skip, read - skip)),
+                    Crc32 = Crc32.Compute(buffer.AsSpan(skip, read - skip)),
                 };
                 await WriteAsync(stream, EnvelopeKind.FileChunk, chunk, localDeviceId, localDisplayName, secret, ct)
                     .ConfigureAwait(false);
