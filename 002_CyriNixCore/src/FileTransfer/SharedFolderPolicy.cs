@@ -237,10 +237,10 @@ public sealed class SharedFolderPolicy
 
         // The drive/filesystem root ends the recursion and is returned unresolved.
         var root = Path.GetPathRoot(full);
-        // Reaching the root stops the recursion, and it is returned trimmed, for example C: rather
-        // than C:\, which matches the trimmed comparisons in IsContained.
+        // Reaching the root stops the recursion, and it is returned with its separator, for example
+        // C:\ rather than C:, so a child combined under it stays absolute; IsContained trims both.
         if (!string.IsNullOrEmpty(root) && string.Equals(full, TrimSep(root), PathComparison))
-            return full;
+            return root;
 
         // Resolve the PARENT first, then address this entry through that resolution, so an
         // ancestor that is itself a link is followed (and so is this entry's own link, below).
