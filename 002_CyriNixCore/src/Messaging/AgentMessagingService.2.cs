@@ -292,7 +292,7 @@ public sealed class AgentMessagingService : IAsyncDisposable
                     SendMessage(peer.DeviceId, reply, inbound.ConversationId, inbound.MessageId, kind: "text");
                 return;
             case WorkOutcomeKind.Failed:
-                _workAudit?.MarkCompleted(workId, reply);
+                _workAudit?.MarkFailed(workId, reply);
                 RaiseWorkChanged(workId);
                 SendFinalToPeer(record, peer, inbound, workId, "failed", reply, null);
                 return;
