@@ -290,6 +290,11 @@ public sealed partial class AgentMessagingService
                     {
                         break;
                     }
+                    // A Launched record has been handed off and carries no lease to renew.
+                    if (current?.Status == "Launched")
+                    {
+                        continue;
+                    }
                     // A Blocked record stays Blocked. A heartbeat only proves the run is alive and
                     // must not clear the handoff state.
                     var running = current?.Status == "Blocked" ? "blocked" : "running";
