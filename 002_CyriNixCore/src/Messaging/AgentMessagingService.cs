@@ -699,9 +699,8 @@ public sealed partial class AgentMessagingService : IAsyncDisposable
         {
             // Example: a stored 3 and an incoming 2 keep 3. Versions of 0 or below never touch the
             // map.
-            _peerLaneVersions[peer.DeviceId] = Math.Max(
-                body.LaneVersion,
-                _peerLaneVersions.GetValueOrDefault(peer.DeviceId));
+            _peerLaneVersions.AddOrUpdate(peer.DeviceId, body.LaneVersion,
+                (_, existing) => Math.Max(existing, body.LaneVersion));
         }
 
         // Visibility is decided before routing and stored with the message, so pollers never see
@@ -788,10 +787,11 @@ public sealed partial class AgentMessagingService : IAsyncDisposable
         {
             // An ack correlates to our assignment's message id and moves that outbound record to
             // Running.
-            _workAudit?.MarkRunningForMessage(inbound.CorrelationId);
             var assignment = _workAudit?.GetByMessageId(inbound.CorrelationId, "Outbound");
-            if (assignment is not null)
+            if (assignment is not null
+                && string.Equals(assignment.PeerDeviceId, peer.DeviceId, StringComparison.Ordinal))
             {
+                _workAudit?.MarkRunningForMessage(inbound.CorrelationId);
                 RaiseWorkChanged(assignment.WorkId);
             }
             return;
@@ -800,9 +800,15 @@ public sealed partial class AgentMessagingService : IAsyncDisposable
         {
             // A reply to an assignment becomes the record's reply text, then may start the
             // follow-up continuation.
-            _workAudit?.RecordReplyForCorrelation(inbound.CorrelationId, inbound.Text);
+            var assigned = _workAudit?.GetByMessageId(inbound.CorrelationId, "Outbound");
+            var fromAssignee = assigned is not null
+                && string.Equals(assigned.PeerDeviceId, peer.DeviceId, StringComparison.Ordinal);
+            if (fromAssignee)
+            {
+                _workAudit?.RecordReplyForCorrelation(inbound.CorrelationId, inbound.Text);
+            }
             MessageReceived?.Invoke(inbound);
-            var original = _workAudit?.GetByMessageId(inbound.CorrelationId, "Outbound");
+            var original = fromAssignee ? _workAudit?.GetByMessageId(inbound.CorrelationId, "Outbound") : null;
             if (original is not null)
             {
                 RaiseWorkChanged(original.WorkId);
