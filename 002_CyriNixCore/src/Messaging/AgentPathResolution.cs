@@ -230,10 +230,20 @@ public sealed class AgentProviderHealth
             _ => new AgentProviderIssue(profileId, displayName, detail, now),
             (_, existing) => existing with { Detail = detail });
 
-        if (_lastNotified.TryGetValue(profileId, out var last) && now - last < NotifyInterval)
-            return;
-
-        _lastNotified[profileId] = now;
+        while (true)
+        {
+            if (_lastNotified.TryGetValue(profileId, out var last))
+            {
+                if (now - last < NotifyInterval)
+                    return;
+                if (_lastNotified.TryUpdate(profileId, now, last))
+                    break;
+            }
+            else if (_lastNotified.TryAdd(profileId, now))
+            {
+                break;
+            }
+        }
         IssueRaised?.Invoke(issue);
     }
 
