@@ -234,7 +234,12 @@ public sealed class AgentSubscriptionService
             old.Cancel();
             return cts;
         });
-        _ = Task.Run(() => WatchForSignInAsync(subscription, cts.Token), CancellationToken.None);
+        _ = Task.Run(() => WatchForSignInAsync(subscription, cts.Token), CancellationToken.None)
+            .ContinueWith(_ =>
+            {
+                _signInWatches.TryRemove(new KeyValuePair<string, CancellationTokenSource>(subscription.ProfileId, cts));
+                cts.Dispose();
+            }, TaskScheduler.Default);
     }
 
     /// <summary>
