@@ -87,7 +87,8 @@ public sealed class CodexAppServerAgentHandler : IInboundMessageHandler, IInboun
             {
                 return await RunCurrentSessionAsync(message, timeoutSource.Token).ConfigureAwait(false);
             }
-            catch (Exception ex) when (TryRepairExecutable(out var previous, out var repaired))
+            catch (Exception ex) when (!_initialized && !timeoutSource.IsCancellationRequested
+                                       && TryRepairExecutable(out var previous, out var repaired))
             {
                 _logger.LogWarning(ex,
                     "Codex app-server via {Previous} failed to start or respond; retrying once via repaired executable {Repaired}.",
@@ -99,6 +100,7 @@ public sealed class CodexAppServerAgentHandler : IInboundMessageHandler, IInboun
         catch (Exception ex)
         {
             _lastError = ex.Message;
+            ResetProcess();
             throw;
         }
         finally
@@ -177,9 +179,17 @@ public sealed class CodexAppServerAgentHandler : IInboundMessageHandler, IInboun
     public IReadOnlyList<string> GetDiagnosticLines()
     {
         var process = _process;
-        var processState = process is null
-            ? "not-started"
-            : process.HasExited ? $"exited:{process.ExitCode}" : $"running:{process.Id}";
+        string processState;
+        try
+        {
+            processState = process is null
+                ? "not-started"
+                : process.HasExited ? $"exited:{process.ExitCode}" : $"running:{process.Id}";
+        }
+        catch (Exception)
+        {
+            processState = "unavailable";
+        }
         var lines = new List<string>
         {
             $"codex-app-server phase={_currentPhase} process={processState} initialized={_initialized} threadIdPresent={!string.IsNullOrWhiteSpace(_threadId)} approvalPolicy={ApprovalPolicy} sandbox={TurnSandboxType} command={DescribeCommand(_commandLine)} workingDirectory={DescribeWorkingDirectory(_workingDirectory)}"
