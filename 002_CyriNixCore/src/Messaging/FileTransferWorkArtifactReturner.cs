@@ -9,6 +9,7 @@ public sealed class FileTransferWorkArtifactReturner(FileTransferService transfe
     {
         var handle = transfers.SendFileToHandoffAsync(peerDeviceId, localPath, handoffName, cancellationToken);
         var deadline = DateTimeOffset.UtcNow + FileTransferProtocol.ApprovalTimeout + FileTransferProtocol.StallTimeout;
+        FileTransferProgress? lastProgress = null;
         while (DateTimeOffset.UtcNow < deadline)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -18,6 +19,13 @@ public sealed class FileTransferWorkArtifactReturner(FileTransferService transfe
                     progress.State == FileTransferState.Completed,
                     handle,
                     progress.Error ?? (progress.State == FileTransferState.Completed ? null : progress.State.ToString()));
+            if (progress is not null && progress != lastProgress)
+            {
+                lastProgress = progress;
+                var extended = DateTimeOffset.UtcNow + FileTransferProtocol.StallTimeout;
+                if (extended > deadline)
+                    deadline = extended;
+            }
             await Task.Delay(250, cancellationToken).ConfigureAwait(false);
         }
         transfers.Cancel(handle);
