@@ -53,7 +53,7 @@ public sealed class OllamaAgentHandler : IInboundMessageHandler
                 },
             };
             var url = new Uri(_endpoint + "/api/chat");
-            var response = await http.PostAsJsonAsync(url, body, callCts.Token).ConfigureAwait(false);
+            using var response = await http.PostAsJsonAsync(url, body, callCts.Token).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
             {
                 var err = await response.Content.ReadAsStringAsync(callCts.Token).ConfigureAwait(false);
