@@ -88,6 +88,11 @@ public sealed class OllamaAgentHandler : IInboundMessageHandler
             var reply = parsed?.Message?.Content?.Trim();
             return string.IsNullOrWhiteSpace(reply) ? "[agent error] Ollama returned an empty response." : reply;
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            _logger.LogInformation("Ollama agent call was cancelled.");
+            return "[agent cancelled]";
+        }
         catch (OperationCanceledException)
         {
             _logger.LogWarning("Ollama agent timed out after {Timeout}.", _timeout);
