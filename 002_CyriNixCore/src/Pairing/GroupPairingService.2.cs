@@ -47,8 +47,16 @@ public sealed class GroupPairingService
             // Same independent pair-specific secret for both directions. It is
             // separate from both original pairing secrets and from old relationships.
             var relationshipSecret = RandomNumberGenerator.GetBytes(32);
-            await SendIntroductionAsync(newPeer, existingPeer, relationshipSecret, ct).ConfigureAwait(false);
-            await SendIntroductionAsync(existingPeer, newPeer, relationshipSecret, ct).ConfigureAwait(false);
+            try
+            {
+                await SendIntroductionAsync(newPeer, existingPeer, relationshipSecret, ct).ConfigureAwait(false);
+                await SendIntroductionAsync(existingPeer, newPeer, relationshipSecret, ct).ConfigureAwait(false);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                _logger.LogWarning(ex, "Could not introduce {NewPeer} and {ExistingPeer}.",
+                    newPeer.DisplayName, existingPeer.DisplayName);
+            }
         }
     }
 
@@ -116,19 +124,19 @@ public sealed class GroupPairingService
             SharedSecretBase64 = Convert.ToBase64String(relationshipSecret)
         };
         var local = _identity();
-        var envelope = new CyriNixEnvelope
-        {
-            Kind = EnvelopeKind.GroupPeerIntroduction,
-            TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-            Nonce = Guid.NewGuid().ToString("N"),
-            SenderDeviceId = local.DeviceId,
-            SenderDisplayName = local.DisplayName,
-            Body = JsonSerializer.Serialize(introduction)
-        };
-        EnvelopeCodec.Sign(envelope, recipient.SharedSecret);
 
         for (var attempt = 1; attempt <= 3; attempt++)
         {
+            var envelope = new CyriNixEnvelope
+            {
+                Kind = EnvelopeKind.GroupPeerIntroduction,
+                TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                Nonce = Guid.NewGuid().ToString("N"),
+                SenderDeviceId = local.DeviceId,
+                SenderDisplayName = local.DisplayName,
+                Body = JsonSerializer.Serialize(introduction)
+            };
+            EnvelopeCodec.Sign(envelope, recipient.SharedSecret);
             var response = await _client.SendAsync(
                 recipient.LastKnownHost!, recipient.LastKnownDataPort, envelope,
                 true, TimeSpan.FromSeconds(10), ct).ConfigureAwait(false);
