@@ -59,6 +59,8 @@ public sealed class PairingTests
         await using var a = await LanDevice.StartAsync("A");
         await using var b = await LanDevice.StartAsync("B");
         await using var c = await LanDevice.StartAsync("C");
+        // A group member that is offline is introduced first and does not stop the others.
+        a.Peers.Upsert(new PairedPeer { DeviceId = "offline", DisplayName = "D", Platform = "test", SharedSecret = new byte[32], LastKnownHost = "127.0.0.1", LastKnownDataPort = 9 });
 
         await b.PairWithAsync(a, a.Pairing.StartAdvertising());
         await c.PairWithAsync(a, a.Pairing.StartAdvertising());

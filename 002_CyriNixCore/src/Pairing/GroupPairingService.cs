@@ -51,8 +51,8 @@ public sealed class GroupPairingService
         var existingPeers = _peers.All().Where(peer => peer.DeviceId != newPeer.DeviceId).ToList();
         foreach (var existingPeer in existingPeers)
         {
-            // Introductions run one after another, and an unacknowledged one throws IOException
-            // out of this loop. Peers later in the list are then not introduced.
+            // Introductions run one after another. An unacknowledged one is logged, and peers later
+            // in the list are still introduced.
             ct.ThrowIfCancellationRequested();
             if (!HasRoute(newPeer) || !HasRoute(existingPeer))
             {
@@ -64,8 +64,16 @@ public sealed class GroupPairingService
             // Both directions carry the same fresh secret, so the two peers share one key that
             // differs from the secrets they share with this device.
             var relationshipSecret = RandomNumberGenerator.GetBytes(32);
-            await SendIntroductionAsync(newPeer, existingPeer, relationshipSecret, ct).ConfigureAwait(false);
-            await SendIntroductionAsync(existingPeer, newPeer, relationshipSecret, ct).ConfigureAwait(false);
+            try
+            {
+                await SendIntroductionAsync(newPeer, existingPeer, relationshipSecret, ct).ConfigureAwait(false);
+                await SendIntroductionAsync(existingPeer, newPeer, relationshipSecret, ct).ConfigureAwait(false);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                _logger.LogWarning(ex, "Could not introduce {NewPeer} and {ExistingPeer}.",
+                    newPeer.DisplayName, existingPeer.DisplayName);
+            }
         }
     }
 
@@ -169,20 +177,20 @@ public sealed class GroupPairingService
             SharedSecretBase64 = Convert.ToBase64String(relationshipSecret)
         };
         var identity = _identity();
-        var envelope = new CyriNixEnvelope
-        {
-            Kind = EnvelopeKind.GroupPeerIntroduction,
-            TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-            Nonce = Guid.NewGuid().ToString("N"),
-            SenderDeviceId = identity.DeviceId,
-            SenderDisplayName = identity.DisplayName,
-            Body = JsonSerializer.Serialize(introduction)
-        };
-        EnvelopeCodec.Sign(envelope, recipient.SharedSecret);
-        // The envelope is signed once and resent unchanged, waiting 250 ms and then 500 ms between
-        // attempts. After the third failure, IOException is thrown.
+        // Each attempt gets a fresh nonce and timestamp and is signed again, waiting 250 ms and then
+        // 500 ms between attempts. After the third failure, IOException is thrown.
         for (var attempt = 1; attempt <= 3; attempt++)
         {
+            var envelope = new CyriNixEnvelope
+            {
+                Kind = EnvelopeKind.GroupPeerIntroduction,
+                TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                Nonce = Guid.NewGuid().ToString("N"),
+                SenderDeviceId = identity.DeviceId,
+                SenderDisplayName = identity.DisplayName,
+                Body = JsonSerializer.Serialize(introduction)
+            };
+            EnvelopeCodec.Sign(envelope, recipient.SharedSecret);
             var response = await _client.SendAsync(recipient.LastKnownHost!, recipient.LastKnownDataPort, envelope, true,
                 TimeSpan.FromSeconds(10), ct).ConfigureAwait(false);
             // The ack must have the right kind, verify under the recipient's secret, and name the
