@@ -35,7 +35,9 @@ public static class ReleaseJobPlanner
         Validate(request, repositoryPath);
         IReadOnlyList<ReleaseJobCommand> commands = request.Operation switch
         {
-            "preflight" => PreflightCommands(request),
+            "preflight" => PreflightCommands(File.Exists(Path.Combine(repositoryPath, "Tools", "Vibes.ReleaseTool", "Vibes.ReleaseTool.csproj"))
+                ? request
+                : request with { Products = request.Products.Where(product => product != "vibes").ToArray() }),
             "build" => BuildCommands(request, repositoryPath),
             _ => throw new InvalidOperationException("Unsupported release job operation: " + request.Operation)
         };
