@@ -102,6 +102,9 @@ public class SettingsTests : IDisposable
         {
             var settings = new AppSettings(store, null, new EnvelopeSecretProtector(keyStore, NullLogger<EnvelopeSecretProtector>.Instance));
             Assert.Equal("sk-inline-123", settings.ResolveAgentProviderProfile("openai").Credential);
+            // A profile saved with the empty placeholder keeps its sealed credential.
+            settings.UpsertAgentProviderProfile(settings.ResolveAgentProviderProfile("openai").WithCredential(""));
+            Assert.Equal("sk-inline-123", settings.ResolveAgentProviderProfile("openai").Credential);
             Assert.Equal("MY_ANTHROPIC_KEY", settings.ResolveAgentProviderProfile("claude-api").CredentialEnvironmentVariable);
             // Without the key store the sealed credential cannot be read.
             Assert.ThrowsAny<CryptographicException>(() => new AppSettings(store).AgentProviderProfiles);

@@ -531,7 +531,7 @@ public sealed class AppSettings
             // previously plaintext credential may still be cleared.
             if (string.IsNullOrEmpty(credential) &&
                 previouslyStored?.StartsWith("v1:", StringComparison.Ordinal) == true &&
-                _credentialProtector.Unprotect(previouslyStored).Length == 0)
+                _credentialProtector.Unprotect(previouslyStored).Length > 0)
                 return previouslyStored;
             return credential;
         }
