@@ -162,7 +162,22 @@ public sealed class ClipSyncService
         RememberLocalContent(preparedItem);
         _history.Upsert(preparedItem);
         LocalItemRecorded?.Invoke(preparedItem);
-        await BroadcastAsync(preparedItem, ct).ConfigureAwait(false);
+        Task previous;
+        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        lock (_outboundQueueLock)
+        {
+            previous = _outboundQueueTail;
+            _outboundQueueTail = done.Task;
+        }
+        try
+        {
+            await previous.ConfigureAwait(false);
+            await BroadcastAsync(preparedItem, ct).ConfigureAwait(false);
+        }
+        finally
+        {
+            done.TrySetResult();
+        }
     }
 
     /// <summary>Flat sync: send a raw file as a File clip and record it in local history.</summary>
@@ -383,24 +398,31 @@ public sealed class ClipSyncService
         // Peers are served one after another: manifest first, then every chunk in order.
         foreach (var peer in peers)
         {
-            await SendEnvelopeAsync(peer, EnvelopeKind.ClipboardManifest, manifestJson, local, ct).ConfigureAwait(false);
-            for (var i = 0; i < totalChunks; i++)
+            try
             {
-                var offset = i * chunkSize;
-                var len = Math.Min(chunkSize, payload.Length - offset);
-                var slice = new byte[len];
-                Buffer.BlockCopy(payload, offset, slice, 0, len);
-                var chunk = new ClipboardChunkBody
+                await SendEnvelopeAsync(peer, EnvelopeKind.ClipboardManifest, manifestJson, local, ct).ConfigureAwait(false);
+                for (var i = 0; i < totalChunks; i++)
                 {
-                    ItemId = item.Id,
-                    Index = i,
-                    DataBase64 = Convert.ToBase64String(slice),
-                };
-                await SendEnvelopeAsync(peer, EnvelopeKind.ClipboardChunk,
-                    JsonSerializer.Serialize(chunk), local, ct).ConfigureAwait(false);
+                    var offset = i * chunkSize;
+                    var len = Math.Min(chunkSize, payload.Length - offset);
+                    var slice = new byte[len];
+                    Buffer.BlockCopy(payload, offset, slice, 0, len);
+                    var chunk = new ClipboardChunkBody
+                    {
+                        ItemId = item.Id,
+                        Index = i,
+                        DataBase64 = Convert.ToBase64String(slice),
+                    };
+                    await SendEnvelopeAsync(peer, EnvelopeKind.ClipboardChunk,
+                        JsonSerializer.Serialize(chunk), local, ct).ConfigureAwait(false);
+                }
+                _logger.LogDebug("Streamed chunked clip {Id} ({Chunks} chunks, {Bytes} bytes) to {Peer}.",
+                    item.Id, totalChunks, payload.Length, peer.DisplayName);
             }
-            _logger.LogDebug("Streamed chunked clip {Id} ({Chunks} chunks, {Bytes} bytes) to {Peer}.",
-                item.Id, totalChunks, payload.Length, peer.DisplayName);
+            catch (Exception ex) when (!ct.IsCancellationRequested)
+            {
+                _logger.LogWarning(ex, "Stopped streaming chunked clip {Id} to {Peer}.", item.Id, peer.DisplayName);
+            }
         }
     }
 
@@ -481,6 +503,7 @@ public sealed class ClipSyncService
         catch (Exception ex)
         {
             _logger.LogDebug(ex, "Failed to send {Kind} to {Peer}.", kind, peer.DisplayName);
+            if (kind == EnvelopeKind.ClipboardManifest || kind == EnvelopeKind.ClipboardChunk) throw;
         }
     }
 
@@ -492,12 +515,6 @@ public sealed class ClipSyncService
             && envelope.Kind != EnvelopeKind.ClipboardChunk
             && envelope.Kind != EnvelopeKind.ClipboardDelete)
             return;
-
-        if (!RememberNonce(envelope.Nonce))
-        {
-            _logger.LogDebug("Dropping replay envelope {Nonce} from {Sender}.", envelope.Nonce, envelope.SenderDeviceId);
-            return;
-        }
 
         var peer = _peers.Get(envelope.SenderDeviceId);
         if (peer is null)
@@ -512,6 +529,12 @@ public sealed class ClipSyncService
             // canonical form is HMAC'd (or pairing state) and the cause needs
             // surfacing rather than silently retrying forever.
             _logger.LogWarning("Dropping {Kind} from {Sender}: HMAC mismatch.", envelope.Kind, envelope.SenderDeviceId);
+            return;
+        }
+
+        if (!RememberNonce(envelope.Nonce))
+        {
+            _logger.LogDebug("Dropping replay envelope {Nonce} from {Sender}.", envelope.Nonce, envelope.SenderDeviceId);
             return;
         }
 
