@@ -64,7 +64,7 @@ public sealed class CyriNixUpdateService
             var updateAvailable = IsNewerVersion(plan.Asset.Version, currentVersion);
             return new CyriNixUpdateCheckResult(updateAvailable, currentVersion, plan.Asset.Version, plan, null);
         }
-        catch (Exception ex) when (ex is not OperationCanceledException)
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             return CyriNixUpdateCheckResult.Unavailable(currentVersion, ex.Message);
         }
