@@ -77,6 +77,10 @@ public class HostMiscTests(WakeHosts hosts) : IClassFixture<WakeHosts>
             Assert.Equal(0, CyriNixCommandLine.TryRun(["--allow-checkout", checkout, "--allow-peer", "A", "--branch", "main"], B.DataDirectory, new StringWriter()));
             var refused = await A.CallAsync("request_repository_update", new() { ["peer"] = B.Id, ["target_id"] = "checkout", ["branch"] = "dev" });
             Assert.Equal("branch-not-allowed", HostDevice.Text(refused, "detail"));
+            // A remote head other than the expected commit leaves the checkout as it was.
+            var first = Git(checkout, "rev-parse", "HEAD");
+            var unexpected = await A.CallAsync("request_repository_update", new() { ["peer"] = B.Id, ["target_id"] = "checkout", ["branch"] = "main", ["expected_commit"] = first });
+            Assert.Equal(("unexpected-commit", "one"), (HostDevice.Text(unexpected, "detail"), File.ReadAllText(Path.Combine(checkout, "a.txt"))));
             var updated = await A.CallAsync("request_repository_update", new() { ["peer"] = B.Id, ["target_id"] = "checkout", ["branch"] = "main" });
             Assert.Equal(("fast-forwarded", head), (HostDevice.Text(updated, "detail"), HostDevice.Text(updated, "commit")));
             Assert.Equal("two", File.ReadAllText(Path.Combine(checkout, "a.txt")));

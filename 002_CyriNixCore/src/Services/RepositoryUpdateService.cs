@@ -120,6 +120,8 @@ public sealed class RepositoryUpdateService
         if (!string.IsNullOrWhiteSpace(status.Output)) return Fail("checkout-dirty");
         var fetch = await GitAsync(target.RepositoryPath, ct, "fetch", "origin", request.Branch).ConfigureAwait(false);
         if (!fetch.Ok) return Fail("fetch-failed");
+        var remoteHead = await GitAsync(target.RepositoryPath, ct, "rev-parse", "origin/" + request.Branch).ConfigureAwait(false);
+        if (!string.IsNullOrWhiteSpace(request.ExpectedCommit) && (!remoteHead.Ok || !string.Equals(remoteHead.Output.Trim(), request.ExpectedCommit, StringComparison.OrdinalIgnoreCase))) return Fail("unexpected-commit");
         var checkout = await GitAsync(target.RepositoryPath, ct, "switch", "--quiet", request.Branch).ConfigureAwait(false);
         if (!checkout.Ok) checkout = await GitAsync(target.RepositoryPath, ct, "switch", "--quiet", "--track", "-c", request.Branch, "origin/" + request.Branch).ConfigureAwait(false);
         if (!checkout.Ok) return Fail("switch-failed");
@@ -136,8 +138,11 @@ public sealed class RepositoryUpdateService
         using var process = new Process { StartInfo = CyriNix.Core.Messaging.ProcessStreamEncoding.ApplyUtf8(new ProcessStartInfo("git") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true, WorkingDirectory = repoPath }) };
         foreach (var arg in arguments) process.StartInfo.ArgumentList.Add(arg);
         process.Start();
-        var output = await process.StandardOutput.ReadToEndAsync(ct).ConfigureAwait(false);
-        var error = await process.StandardError.ReadToEndAsync(ct).ConfigureAwait(false);
+        using var registration = ct.Register(() => { try { process.Kill(entireProcessTree: true); } catch { } });
+        var outputTask = process.StandardOutput.ReadToEndAsync(ct);
+        var errorTask = process.StandardError.ReadToEndAsync(ct);
+        var output = await outputTask.ConfigureAwait(false);
+        var error = await errorTask.ConfigureAwait(false);
         await process.WaitForExitAsync(ct).ConfigureAwait(false);
         return (process.ExitCode == 0, output + error);
     }
