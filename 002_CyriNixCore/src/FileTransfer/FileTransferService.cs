@@ -91,6 +91,7 @@ public sealed class FileTransferService
         public bool Overwrite;
         public Func<string, string?>? Commit;
         public FileStreamReceiver? Receiver;
+        public Task? Sending;
     }
 
     /// <summary>Body of FileCancel and FileError: the transfer it concerns and why.</summary>
@@ -158,9 +159,16 @@ public sealed class FileTransferService
     public IReadOnlyList<string> SendBatchToSameFolderAsync(string peerId, IReadOnlyList<string> paths)
         => SendBatch(peerId, paths, sameFolder: true, default);
 
-    /// <summary>Pushes one file of a sync list; the peer keeps it, replaced on every change, under its sync folder.</summary>
-    public string SendSyncFileAsync(string peerId, string path, string listId, string listName, string relative, CancellationToken ct)
-        => StartSend(peerId, path, "sync-list", null, listId, listName, relative, null, ct);
+    /// <summary>
+    /// Pushes one file of a sync list; the peer keeps it, replaced on every change, under its sync
+    /// folder. Completes with the transfer id once the transfer has ended.
+    /// </summary>
+    public async Task<string> SendSyncFileAsync(string peerId, string path, string listId, string listName, string relative, CancellationToken ct)
+    {
+        var id = StartSend(peerId, path, "sync-list", null, listId, listName, relative, null, ct);
+        await _transfers[id].Sending!.ConfigureAwait(false);
+        return id;
+    }
 
     /// <summary>Tells the peer that a file of a sync list was deleted here.</summary>
     public async Task DeleteSyncFileAsync(string peerId, string listId, string listName, string relative, CancellationToken ct)
@@ -248,7 +256,7 @@ public sealed class FileTransferService
         var id = transferId ?? NewId();
         var t = Track(id, FileTransferDirection.Outgoing, peerId, peer, Path.GetFileName(localPath),
             File.Exists(localPath) ? new FileInfo(localPath).Length : 0, localPath, ct);
-        _ = Task.Run(async () =>
+        t.Sending = Task.Run(async () =>
         {
             try
             {

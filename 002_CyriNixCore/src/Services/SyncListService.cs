@@ -120,7 +120,7 @@ public sealed class SyncListService : IDisposable
                     try
                     {
                         if (deleted) await _transfer.DeleteSyncFileAsync(peerId, list.Id, list.Name, relative, cts.Token).ConfigureAwait(false);
-                        else _ = _transfer.SendSyncFileAsync(peerId, path, list.Id, list.Name, relative, cts.Token);
+                        else await _transfer.SendSyncFileAsync(peerId, path, list.Id, list.Name, relative, cts.Token).ConfigureAwait(false);
                     }
                     catch (Exception ex) { _logger.LogDebug(ex, "Sync List {List} could not reach peer {Peer}.", list.Name, peerId); }
                 }            }
