@@ -404,7 +404,9 @@ public sealed class SyncedRootService : IAsyncDisposable
                         throw new IOException("No expected file snapshot.");
                     var root = _store.GetRoot(request.RootId)
                         ?? throw new InvalidOperationException("Unknown sync root.");
-                    var current = LocalCopy(root, request.Expected.RelativePath);
+                    SyncReviewCopy current;
+                    lock (_stateGate)
+                        current = LocalCopy(root, request.Expected.RelativePath);
                     if (!SyncReview.SameSnapshot(current, request.Expected))
                         throw new IOException("The local file changed. Refresh the comparison.");
                     if (!TryResolveRelative(root, request.Expected.RelativePath, out var exported))
@@ -425,6 +427,10 @@ public sealed class SyncedRootService : IAsyncDisposable
                         throw new IOException("Invalid review result.");
                     var root = _store.GetRoot(request.RootId)
                         ?? throw new InvalidOperationException("Unknown sync root.");
+                    if (root.OwnerDeviceId != peer.DeviceId ||
+                        !root.PeerDeviceIds.Contains(peer.DeviceId, StringComparer.Ordinal))
+                        throw new IOException("Only the device that created this group can apply its review.");
+                    root = RequireReview(request.RootId, request.Revision);
                     if (request.Result.Sha256 is null)
                         CommitReviewed(root, request.Expected, request.Result, null);
                     else
