@@ -320,7 +320,7 @@ public sealed class ControlCenterWindow : NSWindow
         var index = SelectedRowIndexes().DefaultIfEmpty(0).Min();
         var ids = selected.Select(c => c.Id).ToList();
         try { await Task.Run(() => _host.Sync.DeleteItemsAsync(ids)); }
-        catch (Exception error) { ShowAlert("Delete failed", error.Message); }
+        catch (Exception error) { ShowAlert("Delete failed", error.Message); RefreshAll(false); return; }
         RefreshAll(false);
         SelectNearRow(index);
         ShowToast("Deleted " + Plural(ids.Count, "clip") + " here and on paired devices");
