@@ -352,6 +352,8 @@ public sealed class HistoryPopupWindow : NSPanel
     {
         private readonly HistoryPopupWindow _owner;
         public FileDropView(HistoryPopupWindow owner) { _owner = owner; }
+        // Let mouse clicks pass through to the table, buttons and search field.
+        public override NSView? HitTest(CGPoint aPoint) => null;
         public override NSDragOperation DraggingEntered(INSDraggingInfo sender)
             => HasFileUrl(sender) ? NSDragOperation.Copy : NSDragOperation.None;
 
