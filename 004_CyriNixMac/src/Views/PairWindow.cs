@@ -39,6 +39,7 @@ public sealed class PairWindow : NSWindow
         _host = host;
         Title = "Pair CyriNix";
         ReleaseWhenClosed(false);
+        WeakDelegate = this;
         BackgroundColor = NSColor.WindowBackground;
         MinSize = new CGSize(680, 540);
 
