@@ -363,7 +363,7 @@ public sealed class SettingsWindow : NSWindow
     }
 
     [Export("unpair:")]
-    public void Unpair(NSObject? sender)
+    public async void Unpair(NSObject? sender)
     {
         var row = (int)_peerTable.SelectedRow;
         if (row < 0 || row >= _peers.Count)
@@ -372,7 +372,16 @@ public sealed class SettingsWindow : NSWindow
             return;
         }
         var peer = _peers[row];
-        _host.ForgetPeerAsync(peer.DeviceId, default);
+        try
+        {
+            await _host.ForgetPeerAsync(peer.DeviceId, default);
+        }
+        catch (System.Exception ex)
+        {
+            RefreshPeers();
+            MacTransferViews.SetStatus(_peerStatus, $"Could not unpair {peer.DisplayName}: {ex.Message}", NSColor.SystemRed);
+            return;
+        }
         RefreshPeers();
         MacTransferViews.SetStatus(_peerStatus, $"Unpaired {peer.DisplayName}.", NSColor.SystemGreen);
     }
