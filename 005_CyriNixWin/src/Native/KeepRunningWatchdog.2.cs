@@ -218,8 +218,9 @@ internal static class KeepRunningWatchdog
                 return -1;
             }
 
+            var stderrTask = process.StandardError.ReadToEndAsync();
             var stdout = process.StandardOutput.ReadToEnd();
-            var stderr = process.StandardError.ReadToEnd();
+            var stderr = stderrTask.Result;
             process.WaitForExit(60_000);
 
             output = string.Join(Environment.NewLine, new[] { stdout, stderr }.Where(s => !string.IsNullOrWhiteSpace(s))).Trim();
