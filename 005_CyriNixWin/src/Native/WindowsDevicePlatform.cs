@@ -223,11 +223,17 @@ internal static class DesktopTrayTask
                 output = $"could not start {fileName}";
                 return -1;
             }
-            var stdout = process.StandardOutput.ReadToEnd();
-            var stderr = process.StandardError.ReadToEnd();
-            process.WaitForExit(60_000);
+            var stdoutTask = process.StandardOutput.ReadToEndAsync();
+            var stderrTask = process.StandardError.ReadToEndAsync();
+            var exited = process.WaitForExit(60_000);
+            if (!exited)
+            {
+                process.Kill(entireProcessTree: true);
+            }
+            var stdout = stdoutTask.GetAwaiter().GetResult();
+            var stderr = stderrTask.GetAwaiter().GetResult();
             output = string.Join(Environment.NewLine, new[] { stdout, stderr }.Where(s => !string.IsNullOrWhiteSpace(s))).Trim();
-            return process.HasExited ? process.ExitCode : -1;
+            return exited ? process.ExitCode : -1;
         }
         catch (Exception ex)
         {
