@@ -104,10 +104,15 @@ public sealed class AnthropicAgentHandler : IInboundMessageHandler
                     .Where(t => !string.IsNullOrWhiteSpace(t)));
             return string.IsNullOrWhiteSpace(text) ? "[agent error] Anthropic returned an empty response." : text.Trim();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            _logger.LogInformation("Anthropic agent call was cancelled.");
+            return "[agent cancelled]";
+        }
         catch (OperationCanceledException)
         {
-            // Every cancellation ends up here and is reported as a timeout, whether from the
-            // caller, the linked timeout or HttpClient.Timeout; F0 shows whole seconds only.
+            // The linked timeout and HttpClient.Timeout are reported as a timeout; F0 shows whole
+            // seconds only.
             _logger.LogWarning("Anthropic agent timed out after {Timeout}.", _timeout);
             return $"[agent timed out after {_timeout.TotalSeconds:F0}s]";
         }

@@ -78,6 +78,11 @@ public sealed class GeminiAgentHandler : IInboundMessageHandler
 
             return builder.Length == 0 ? "[agent error] Gemini returned an empty response." : builder.ToString().Trim();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            _logger.LogInformation("Gemini agent call was cancelled.");
+            return "[agent cancelled]";
+        }
         catch (OperationCanceledException)
         {
             _logger.LogWarning("Gemini agent timed out after {Timeout}.", _timeout);

@@ -121,11 +121,15 @@ public sealed class OpenAiAgentHandler : IInboundMessageHandler
             // A blank result becomes an error string; any other result is trimmed.
             return string.IsNullOrWhiteSpace(text) ? "[agent error] OpenAI returned an empty response." : text.Trim();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            _logger.LogInformation("OpenAI agent call was cancelled.");
+            return "[agent cancelled]";
+        }
         catch (OperationCanceledException)
         {
-            // Every OperationCanceledException is reported as a timeout, including caller
-            // cancellation and HttpClient's own timeout, which throws TaskCanceledException, a
-            // subclass.
+            // The linked timeout is reported as a timeout, and so is HttpClient's own timeout,
+            // which throws TaskCanceledException, a subclass.
             _logger.LogWarning("OpenAI agent timed out after {Timeout}.", _timeout);
             return $"[agent timed out after {_timeout.TotalSeconds:F0}s]";
         }

@@ -99,10 +99,14 @@ public sealed class OpenAiChatCompatibleAgentHandler : IInboundMessageHandler
                 ? "[agent error] OpenAI-compatible provider returned an empty response."
                 : content.Trim();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            _logger.LogInformation("OpenAI-compatible agent call was cancelled.");
+            return "[agent cancelled]";
+        }
         catch (OperationCanceledException)
         {
-            // Every OperationCanceledException lands here and is reported as a timeout, whether it
-            // came from the caller's token, the linked timeout or HttpClient.Timeout. F0 prints
+            // The linked timeout and HttpClient.Timeout are reported as a timeout. F0 prints
             // whole seconds, so a 30-second timeout reads "[agent timed out after 30s]".
             _logger.LogWarning("OpenAI-compatible agent timed out after {Timeout}.", _timeout);
             return $"[agent timed out after {_timeout.TotalSeconds:F0}s]";
