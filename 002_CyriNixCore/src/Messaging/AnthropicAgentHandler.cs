@@ -84,7 +84,7 @@ public sealed class AnthropicAgentHandler : IInboundMessageHandler
 
         try
         {
-            var response = await http.PostAsJsonAsync(new Uri($"{_endpoint}/v1/messages"), request, cts.Token).ConfigureAwait(false);
+            using var response = await http.PostAsJsonAsync(new Uri($"{_endpoint}/v1/messages"), request, cts.Token).ConfigureAwait(false);
             var raw = await response.Content.ReadAsStringAsync(cts.Token).ConfigureAwait(false);
             // On a non-success status the raw body is embedded in the returned string, so the
             // service's error text reaches the caller.

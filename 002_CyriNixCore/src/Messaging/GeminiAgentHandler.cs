@@ -64,7 +64,7 @@ public sealed class GeminiAgentHandler : IInboundMessageHandler
         try
         {
             var url = new Uri($"{_endpoint}/models/{Uri.EscapeDataString(_model)}:generateContent?key={Uri.EscapeDataString(apiKey)}");
-            var response = await client.PostAsJsonAsync(url, request, cts.Token).ConfigureAwait(false);
+            using var response = await client.PostAsJsonAsync(url, request, cts.Token).ConfigureAwait(false);
             var body = await response.Content.ReadAsStringAsync(cts.Token).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
                 return $"[agent error] Gemini returned HTTP {(int)response.StatusCode}: {body}";

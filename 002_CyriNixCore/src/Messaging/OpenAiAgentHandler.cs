@@ -107,7 +107,7 @@ public sealed class OpenAiAgentHandler : IInboundMessageHandler
         {
             // The request is serialized with the JsonPropertyName names, which gives a body of the
             // form {"model": ..., "input": [{"role": ..., "content": ...}]}.
-            var response = await http.PostAsJsonAsync(_endpoint + "/responses", request, linked.Token)
+            using var response = await http.PostAsJsonAsync(_endpoint + "/responses", request, linked.Token)
                 .ConfigureAwait(false);
             var body = await response.Content.ReadAsStringAsync(linked.Token).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)

@@ -84,7 +84,7 @@ public sealed class OpenAiChatCompatibleAgentHandler : IInboundMessageHandler
 
         try
         {
-            var response = await http.PostAsJsonAsync(new Uri($"{_endpoint}/chat/completions"), request, cts.Token).ConfigureAwait(false);
+            using var response = await http.PostAsJsonAsync(new Uri($"{_endpoint}/chat/completions"), request, cts.Token).ConfigureAwait(false);
             var raw = await response.Content.ReadAsStringAsync(cts.Token).ConfigureAwait(false);
             // On a non-success status the raw body goes into the returned string, so the
             // provider's own error text reaches the caller.
