@@ -1489,6 +1489,8 @@ public sealed class SyncedRootService : IAsyncDisposable
                 case "apply":
                 {
                     if (request.Expected is null || request.Result is null) throw new IOException("Missing snapshot.");
+                    if (root.OwnerDeviceId != peer.DeviceId)
+                        throw new IOException("Only the device that created this group can apply its review.");
                     if (request.Result.Sha256 is null || request.Result.Sha256 == request.Expected.Sha256)
                         CommitReviewed(root, request.Expected, request.Result, null);
                     else
