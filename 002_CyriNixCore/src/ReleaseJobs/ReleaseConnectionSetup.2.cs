@@ -81,7 +81,7 @@ public static class ReleaseConnectionSetup
                 {
                     FileName = "powershell.exe",
                     Arguments =
-                        "-NoProfile -ExecutionPolicy Bypass -Command \"" +
+                        "-NoProfile -ExecutionPolicy Bypass -Command \"$ErrorActionPreference = 'Stop'; " +
                         "Add-WindowsCapability -Online -Name OpenSSH.Server~~~~0.0.1.0; " +
                         "Set-Service -Name sshd -StartupType Automatic; " +
                         "Start-Service sshd; " +
