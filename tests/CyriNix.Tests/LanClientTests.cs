@@ -1,7 +1,7 @@
 /*
  * LanClient against a real LanListener on loopback: a reply, one-way sends, several one-way
  * envelopes on one connection, a stream carrying several request/reply frames, and a refused
- * connection. Run inside a loopback-only network namespace (see shared/PLAN.md).
+ * connection. Run inside a loopback-only network namespace, as .ci/run does.
  */
 using System.Net;
 using System.Net.Sockets;
