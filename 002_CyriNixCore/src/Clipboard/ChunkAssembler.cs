@@ -24,7 +24,7 @@ public sealed class ChunkAssembler
     // claiming an arbitrarily huge totalBytes — without this, we'd allocate it before any chunk
     // arrives. 1 GiB is well above any legitimate clipboard payload (MaxFilePathBytes is
     // 1 GiB too, but in practice nobody streams a 1 GiB clipboard item anywhere).
-    private const long MaxPerTransferBytes = 1024L * 1024 * 1024;
+    private const long MaxPerTransferBytes = CyriNixProtocol.MaxAssembledBytes;
 
     private readonly ILogger<ChunkAssembler> _logger;
     private readonly ConcurrentDictionary<string, PendingTransfer> _pending = new();
@@ -54,7 +54,7 @@ public sealed class ChunkAssembler
         }
 
         // Chunks are 1 MiB slices of the assembled bytes, so the byte total bounds the chunk count.
-        const long chunkBytes = 1024L * 1024;
+        const long chunkBytes = CyriNixProtocol.ChunkPayloadBytes;
         var maxChunks = Math.Max(1L, (manifest.TotalBytes + chunkBytes - 1) / chunkBytes);
         if (manifest.TotalChunks > maxChunks)
         {
@@ -119,7 +119,7 @@ public sealed class ChunkAssembler
         lock (entry.Lock)
         {
             if (entry.Received[chunk.Index]) return null; // duplicate (lost-ack retransmit)
-            var offset = (long)chunk.Index * 1024 * 1024;
+            var offset = (long)chunk.Index * CyriNixProtocol.ChunkPayloadBytes;
             if (offset + decoded.Length > entry.Buffer.Length)
             {
                 _logger.LogWarning("Chunk {Idx} for {Id} would overflow buffer.", chunk.Index, chunk.ItemId);

@@ -47,7 +47,7 @@ public sealed class FileStreamReceiver : IDisposable
         _finalDir = destinationDir;
         _baseName = SafeFileNames.Sanitize(offer.FileName);
         _overwriteExisting = overwriteExisting;
-        _partialPath = Path.Combine(_finalDir, $"{_baseName}.{_total}.pbpart");
+        _partialPath = Path.Combine(_finalDir, $"{_baseName}.{_total}{FileTransferProtocol.PartialSuffix}");
     }
 
     /// <summary>
@@ -104,19 +104,19 @@ public sealed class FileStreamReceiver : IDisposable
         _bytesWritten += added;
         _bytesSinceFlush += added;
         _bytesSinceAck += added;
-        if (_bytesSinceFlush >= 8388608L) // ~8 MiB
+        if (_bytesSinceFlush >= FileTransferProtocol.FlushEveryBytes)
         {
             RandomAccess.FlushToDisk(_handle);
             _bytesSinceFlush = 0;
         }
-        if (_bytesSinceAck >= 8388608L)
+        if (_bytesSinceAck >= FileTransferProtocol.AckEveryBytes)
         {
             _bytesSinceAck = 0;
             return ChunkOutcome.WithAck(new FileAckBody
             {
                 TransferId = TransferId,
                 BytesReceived = HighWater(),
-                CreditBytes = 16777216L,
+                CreditBytes = FileTransferProtocol.DefaultCreditBytes,
             });
         }
         return ChunkOutcome.None;

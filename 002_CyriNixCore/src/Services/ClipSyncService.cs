@@ -312,9 +312,9 @@ public sealed class ClipSyncService
         var info = new FileInfo(path);
         // The limit is 1024³ = 1,073,741,824 bytes. A file of exactly that size passes, matching
         // the greater-than test in PrepareBroadcast.
-        if (info.Length > 1024L * 1024 * 1024)
+        if (info.Length > CyriNixProtocol.MaxAssembledBytes)
         {
-            throw new InvalidOperationException($"File too large to sync ({info.Length} bytes; cap is {1024 * 1024 * 1024}).");
+            throw new InvalidOperationException($"File too large to sync ({info.Length} bytes; cap is {CyriNixProtocol.MaxAssembledBytes}).");
         }
 
         // The whole file is read into memory; a 900 MB file therefore holds 900 MB in Bytes, plus
@@ -551,10 +551,10 @@ public sealed class ClipSyncService
     {
         // Compares against the same 1,073,741,824-byte cap as PublishFileAsync, but uses the
         // item's reported SizeBytes rather than the measured payload.
-        if (item.SizeBytes > 1024 * 1024 * 1024)
+        if (item.SizeBytes > CyriNixProtocol.MaxAssembledBytes)
         {
             _logger.LogWarning("Item {Id} too large to sync ({Size} > {Cap}).",
-                item.Id, item.SizeBytes, 1024 * 1024 * 1024);
+                item.Id, item.SizeBytes, CyriNixProtocol.MaxAssembledBytes);
             return null;
         }
 
@@ -577,7 +577,7 @@ public sealed class ClipSyncService
         // Uppercase hex SHA-256 of the whole payload, carried in the manifest so the reassembled
         // bytes can be checked against it.
         var sha = Convert.ToHexString(SHA256.HashData(payloadBytes));
-        const int ChunkBytes = 1024 * 1024; // 1 MiB chunks
+        const int ChunkBytes = CyriNixProtocol.ChunkPayloadBytes;
         // For example, a 2.5 MiB payload of 2,621,440 bytes gives ceil(2.5) = 3 chunks; at the 1
         // GiB cap this is at most 1,024 chunks, so i * ChunkBytes fits in an int.
         var chunks = (int)Math.Ceiling(payloadBytes.Length / (double)ChunkBytes);
