@@ -53,10 +53,10 @@ namespace CyriNix.Win
                 // The result is ignored, so a launch without a parent console still runs the
                 // command.
                 AttachConsole(-1);
-                var out2 = Console.Out;
+                var output = Console.Out;
                 // A null result from TryRun is treated as success, exit code 0.
-                var exitCode = CyriNixCommandLine.TryRun(args, ResolveDataDirectory(args), out2);
-                out2.Flush();
+                var exitCode = CyriNixCommandLine.TryRun(args, ResolveDataDirectory(args), output);
+                output.Flush();
                 Environment.Exit(exitCode ?? 0);
                 return;
             }
@@ -66,10 +66,10 @@ namespace CyriNix.Win
                 // Falls back to the executable name in the app directory when the runtime cannot
                 // report the process path.
                 var selfResolved = Environment.ProcessPath ?? Path.Combine(AppContext.BaseDirectory, "CyriNix.exe");
-                var ok1 = DesktopTrayTask.EnsureRegistered(selfResolved, out message);
-                var ok2 = KeepRunningWatchdog.EnsureRegistered(selfResolved, out message);
+                var trayRegistered = DesktopTrayTask.EnsureRegistered(selfResolved, out message);
+                var watchdogRegistered = KeepRunningWatchdog.EnsureRegistered(selfResolved, out message);
                 // Both registrations always run; the exit code is 0 only if both succeeded.
-                Environment.Exit(ok1 && ok2 ? 0 : 1);
+                Environment.Exit(trayRegistered && watchdogRegistered ? 0 : 1);
                 return;
             }
             var watchdogLaunch = KeepRunningWatchdog.IsWatchdogLaunch(args);

@@ -159,14 +159,14 @@ public sealed class SharedFolderPolicy
         // Filesystem-root case: a root such as "/" or "C:\" trims to (almost) nothing, so
         // a prefix test would never match. Under a filesystem root, "inside" means on the
         // same root as the root itself.
-        var root0 = Path.GetPathRoot(root);
+        var rootPathRoot = Path.GetPathRoot(root);
         // Example: root C:\ trims to C:, and its path root also trims to C:, so any child whose
         // own path root is C:\ counts as contained while D:\x does not. On Unix, root / contains
         // every absolute path.
-        if (!string.IsNullOrEmpty(root0) && string.Equals(r, TrimSep(root0), PathComparison))
+        if (!string.IsNullOrEmpty(rootPathRoot) && string.Equals(r, TrimSep(rootPathRoot), PathComparison))
         {
-            var child0 = Path.GetPathRoot(child);
-            return !string.IsNullOrEmpty(child0) && string.Equals(TrimSep(child0), TrimSep(root0), PathComparison);
+            var childPathRoot = Path.GetPathRoot(child);
+            return !string.IsNullOrEmpty(childPathRoot) && string.Equals(TrimSep(childPathRoot), TrimSep(rootPathRoot), PathComparison);
         }
         if (r.Length == 0) return false;
         if (string.Equals(c, r, PathComparison)) return true;
