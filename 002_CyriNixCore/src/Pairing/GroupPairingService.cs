@@ -177,6 +177,7 @@ public sealed class GroupPairingService
             SharedSecretBase64 = Convert.ToBase64String(relationshipSecret)
         };
         var identity = _identity();
+        var body = JsonSerializer.Serialize(introduction);
         // Each attempt gets a fresh nonce and timestamp and is signed again, waiting 250 ms and then
         // 500 ms between attempts. After the third failure, IOException is thrown.
         for (var attempt = 1; attempt <= 3; attempt++)
@@ -188,7 +189,7 @@ public sealed class GroupPairingService
                 Nonce = Guid.NewGuid().ToString("N"),
                 SenderDeviceId = identity.DeviceId,
                 SenderDisplayName = identity.DisplayName,
-                Body = JsonSerializer.Serialize(introduction)
+                Body = body
             };
             EnvelopeCodec.Sign(envelope, recipient.SharedSecret);
             var response = await _client.SendAsync(recipient.LastKnownHost!, recipient.LastKnownDataPort, envelope, true,
