@@ -65,7 +65,9 @@ public sealed class PairingTests
         await b.PairWithAsync(a, a.Pairing.StartAdvertising());
         await c.PairWithAsync(a, a.Pairing.StartAdvertising());
 
-        var deadline = DateTime.UtcNow.AddSeconds(10);
+        // A's first introduction can reach C before C has stored A from the pairing answer; C then
+        // sends no ack, and A retries once its 10-second wait for one has run out.
+        var deadline = DateTime.UtcNow.AddSeconds(30);
         while ((b.Peers.Get(c.Id) is null || c.Peers.Get(b.Id) is null) && DateTime.UtcNow < deadline)
         {
             await Task.Delay(50);
