@@ -157,7 +157,7 @@ public class ClipboardTests : IAsyncLifetime
         var lost = _b.Lost.ToDictionary(e => JsonSerializer.Deserialize<ClipboardChunkBody>(e.Body)!.ItemId);
         var tampered = new CyriNixEnvelope
         {
-            Kind = EnvelopeKind.ClipboardChunk, Nonce = Guid.NewGuid().ToString("N"), SenderDeviceId = _a.Id, SenderDisplayName = "A",
+            Kind = EnvelopeKind.ClipboardChunk, TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), Nonce = Guid.NewGuid().ToString("N"), SenderDeviceId = _a.Id, SenderDisplayName = "A",
             Body = JsonSerializer.Serialize(new ClipboardChunkBody { ItemId = corrupt.Id, Index = 1, DataBase64 = Convert.ToBase64String("zzzzzzzzzY"u8) }),
         };
         EnvelopeCodec.Sign(tampered, _secret);
@@ -189,6 +189,18 @@ public class ClipboardTests : IAsyncLifetime
         await Until(() => _b.HandledOf(EnvelopeKind.ClipboardItem) == 4, "the late copy on B");
         Assert.True(_b.History.IsTombstoned(gone.Id));
         Assert.False(_b.History.Contains(gone.Id));
+
+        // A clear that reaches B only as an old copy, dated beyond the freshness window, is dropped.
+        var kept = _a.Clipboard.CopyText("four");
+        await Until(() => _b.History.Contains(kept.Id), "the fourth clip on B");
+        _b.Lose = e => e.Kind == EnvelopeKind.ClipboardDelete;
+        await _a.Sync.ClearAllAsync(Ct);
+        await Until(() => _b.Lost.Count == 1, "the held-back clear");
+        _b.Lost.TryDequeue(out var clear);
+        var old = new CyriNixEnvelope { Kind = clear!.Kind, Nonce = clear.Nonce, SenderDeviceId = clear.SenderDeviceId, Body = clear.Body, Mac = clear.Mac,
+            TimestampMs = (DateTimeOffset.UtcNow - EnvelopeCodec.MaxAge - TimeSpan.FromMinutes(1)).ToUnixTimeMilliseconds() };
+        await _b.Sync.HandleEnvelopeAsync(old, new IPEndPoint(IPAddress.Loopback, 1), Ct);
+        Assert.True(_b.History.Contains(kept.Id));
     }
 
     [Fact]

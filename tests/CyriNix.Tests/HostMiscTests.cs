@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using CyriNix.Core.Discovery;
 using CyriNix.Core.Messaging;
+using CyriNix.Core.Protocol;
 using CyriNix.Core.Services;
 using Xunit;
 
@@ -42,6 +43,22 @@ public class HostMiscTests(WakeHosts hosts) : IClassFixture<WakeHosts>
         Assert.Equal("B-renamed", B.Host.LocalDisplayName);
         Assert.Equal("display-name", Assert.Single(answer.GetProperty("applied").EnumerateArray()).GetString());
         Assert.Equal("must-be-an-integer", HostDevice.Text(answer.GetProperty("rejected"), "max-history-items"));
+
+        // A frame that fails its MAC does not use up its nonce, and a patch dated beyond the freshness
+        // window is dropped.
+        CyriNixEnvelope Patch(string name, string nonce, byte[] secret, TimeSpan age)
+        {
+            var env = new CyriNixEnvelope { Kind = EnvelopeKind.PeerSettingsPatch, Nonce = nonce, SenderDeviceId = A.Id,
+                TimestampMs = (DateTimeOffset.UtcNow - age).ToUnixTimeMilliseconds(),
+                Body = System.Text.Json.JsonSerializer.Serialize(new PeerSettingsPatchRequest { RequestId = nonce, Changes = new Dictionary<string, string> { ["display-name"] = name } }) };
+            EnvelopeCodec.Sign(env, secret);
+            return env;
+        }
+        var (secret, nonce, from) = (B.Host.Peers.Get(A.Id)!.SharedSecret, Guid.NewGuid().ToString("N"), new IPEndPoint(IPAddress.Loopback, 1));
+        Assert.Null(await B.Host.PeerSettings.HandleEnvelopeAsync(Patch("B-forged", nonce, new byte[32], TimeSpan.Zero), from, default));
+        Assert.NotNull(await B.Host.PeerSettings.HandleEnvelopeAsync(Patch("B-again", nonce, secret, TimeSpan.Zero), from, default));
+        Assert.Null(await B.Host.PeerSettings.HandleEnvelopeAsync(Patch("B-old", Guid.NewGuid().ToString("N"), secret, TimeSpan.FromHours(1)), from, default));
+        Assert.Equal("B-again", B.Host.LocalDisplayName);
     }
 
     [Fact]

@@ -259,8 +259,9 @@ public sealed class AgentCapabilityService
             return null;
         }
         // The nonce is recorded only after the MAC passes, so unauthenticated envelopes cannot
-        // fill or evict the nonce set. A repeated nonce is dropped silently.
-        if (!RememberNonce(envelope.Nonce))
+        // fill or evict the nonce set. A repeated nonce, or a frame dated outside
+        // EnvelopeCodec.MaxAge, is dropped silently.
+        if (!EnvelopeCodec.IsFresh(envelope) || !RememberNonce(envelope.Nonce))
             return null;
 
         AgentCapabilityQueryRequest? request;

@@ -94,8 +94,8 @@ public sealed class GroupPairingService
         }
 
         // The nonce is recorded before the body is parsed, so a rejected payload still uses up its
-        // nonce.
-        if (!RememberNonce(envelope.Nonce))
+        // nonce. A frame dated outside EnvelopeCodec.MaxAge is dropped as a replay.
+        if (!EnvelopeCodec.IsFresh(envelope) || !RememberNonce(envelope.Nonce))
         {
             return Task.FromResult<CyriNixEnvelope?>(null);
         }

@@ -2,7 +2,7 @@
  * Defines the envelope exchanged between paired devices and the codec that signs, checks and
  * frames it. Sign stores an HMAC-SHA256 over the kind, nonce, sender id and body, and VerifyMac
  * recomputes it with the same shared secret. The version, timestamp and display name are not part
- * of that input. A frame is a four-byte little-endian length followed by the UTF-8 JSON payload,
+ * of that input; IsFresh compares the timestamp with this machine's clock. A frame is a four-byte little-endian length followed by the UTF-8 JSON payload,
  * capped at 8 MiB for both writing and reading.
  */
 using System.Security.Cryptography;
@@ -91,6 +91,15 @@ public static class EnvelopeCodec
             Encoding.ASCII.GetBytes(expected),
             Encoding.ASCII.GetBytes(envelope.Mac));
     }
+
+    /// <summary>
+    /// How far a frame's timestamp may lie from this machine's clock, either way. Nonce sets are
+    /// bounded and start empty after a restart, so a frame older than this counts as a replay.
+    /// </summary>
+    public static readonly TimeSpan MaxAge = TimeSpan.FromMinutes(5);
+
+    public static bool IsFresh(CyriNixEnvelope envelope) =>
+        Math.Abs(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - envelope.TimestampMs) <= (long)MaxAge.TotalMilliseconds;
 
     public static byte[] SerializeJson(CyriNixEnvelope envelope) => JsonSerializer.SerializeToUtf8Bytes(envelope, JsonOptions);
 

@@ -103,7 +103,7 @@ public sealed class RemoteControlService
             _logger.LogWarning("Refusing remote control from unpaired or unauthenticated sender {Sender}.", envelope.SenderDeviceId);
             return null;
         }
-        if (!RememberNonce(envelope.Nonce))
+        if (!EnvelopeCodec.IsFresh(envelope) || !RememberNonce(envelope.Nonce))
         {
             _logger.LogWarning("Refusing a replayed remote control envelope from {Peer}.", peer.DisplayName);
             return null;

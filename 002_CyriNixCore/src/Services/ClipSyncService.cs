@@ -98,7 +98,8 @@ public sealed class ClipSyncService
 
     // Replay guard for clipboard frames. An attacker who can capture an envelope off the LAN
     // could resend it unchanged and still pass the MAC check. Track every nonce we accept and
-    // drop duplicates. Bounded small: this is a chatter channel, not an audit log.
+    // drop duplicates. Bounded small: this is a chatter channel, not an audit log. Because the set
+    // is bounded and starts empty, frames dated outside EnvelopeCodec.MaxAge are dropped too.
     private const int MaxNonces = 4096;
     /// <summary>
     /// Set of accepted nonces; the byte value is unused, and the dictionary serves only as an
@@ -891,8 +892,9 @@ public sealed class ClipSyncService
             return;
         }
 
-        // A repeated or empty nonce ends handling here, before routes or reachability are updated.
-        if (!RememberNonce(envelope.Nonce))
+        // A frame dated outside EnvelopeCodec.MaxAge, or a repeated or empty nonce, ends handling
+        // here, before routes or reachability are updated.
+        if (!EnvelopeCodec.IsFresh(envelope) || !RememberNonce(envelope.Nonce))
         {
             _logger.LogDebug("Dropping replay envelope {Nonce} from {Sender}.", envelope.Nonce, envelope.SenderDeviceId);
             return;

@@ -123,15 +123,17 @@ public sealed class PeerSettingsService
         CancellationToken ct)
     {
         if (envelope.Kind != EnvelopeKind.PeerSettingsPatch) return null;
-        // Settings patches keep their own replay set, so a PeerSettingsPatch
-        // nonce cannot suppress other traffic from the same peer.
-        if (!RememberNonce(envelope.Nonce)) return null;
         var peer = _peers.Get(envelope.SenderDeviceId);
         if (peer is null || !EnvelopeCodec.VerifyMac(envelope, peer.SharedSecret))
         {
             _logger.LogWarning("Dropping peer settings update from unpaired or unauthenticated sender {Sender}.", envelope.SenderDeviceId);
             return null;
         }
+        // Settings patches keep their own replay set, so a PeerSettingsPatch
+        // nonce cannot suppress other traffic from the same peer. Only
+        // authenticated frames reach it, and only those dated within
+        // EnvelopeCodec.MaxAge.
+        if (!EnvelopeCodec.IsFresh(envelope) || !RememberNonce(envelope.Nonce)) return null;
         // A freshly-rebooted peer may only know our new port after this
         // authenticated settings request. Refreshing the reply route is safe
         // because the request has already passed the MAC check above.

@@ -96,9 +96,9 @@ public sealed class RepositoryUpdateService
     public async Task<CyriNixEnvelope?> HandleEnvelopeAsync(CyriNixEnvelope envelope, IPEndPoint remote, CancellationToken ct)
     {
         if (envelope.Kind != EnvelopeKind.RepositoryUpdateRequest) return null;
-        if (!RememberNonce(envelope.Nonce)) return null;
         var peer = _peers.Get(envelope.SenderDeviceId);
         if (peer is null || !EnvelopeCodec.VerifyMac(envelope, peer.SharedSecret)) return null;
+        if (!EnvelopeCodec.IsFresh(envelope) || !RememberNonce(envelope.Nonce)) return null;
         if (!_peers.RefreshExistingRoute(peer.DeviceId, peer.SharedSecret, remote.Address.ToString(), DateTimeOffset.UtcNow, null)) return null;
         var request = Deserialize<RepositoryUpdateRequest>(envelope.Body);
         if (request is null || string.IsNullOrWhiteSpace(request.RequestId)) return null;
