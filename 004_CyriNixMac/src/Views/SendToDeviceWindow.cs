@@ -341,10 +341,10 @@ public sealed class SendToDeviceWindow : NSWindow
         catch (Exception ex)
         {
             MacTransferViews.SetStatus(_status, ex.Message, NSColor.SystemRed);
+            _sendButton.Enabled = true;
         }
         finally
         {
-            _sendButton.Enabled = true;
             RefreshPauseButton();
         }
     }
