@@ -497,7 +497,7 @@ public sealed class ClipSyncService
         try
         {
             var timeout = kind == EnvelopeKind.ClipboardChunk ? TimeSpan.FromSeconds(60) : TimeSpan.FromSeconds(15);
-            await _lanClient.SendAsync(peer.LastKnownHost!, peer.LastKnownDataPort, env, useTcp: false, timeout, ct)
+            await _lanClient.SendAsync(peer.LastKnownHost!, peer.LastKnownDataPort, env, useTcp: kind == EnvelopeKind.ClipboardChunk, timeout, ct)
                 .ConfigureAwait(false);
         }
         catch (Exception ex)
