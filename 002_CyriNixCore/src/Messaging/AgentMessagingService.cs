@@ -634,17 +634,12 @@ public sealed partial class AgentMessagingService : IAsyncDisposable
 
     /// <summary>
     /// Returns the ack envelope to send back, or null for no reply. With no ack, the sender's
-    /// outbox retries later. The checks run in a fixed order: kind, nonce, known sender, MAC, route
+    /// outbox retries later. The checks run in a fixed order: kind, known sender, MAC, nonce, route
     /// refresh, then body parse.
     /// </summary>
     public Task<CyriNixEnvelope?> HandleEnvelopeAsync(CyriNixEnvelope envelope, IPEndPoint remote, CancellationToken ct)
     {
         if (envelope.Kind != EnvelopeKind.AgentMessage)
-        {
-            return Task.FromResult<CyriNixEnvelope?>(null);
-        }
-        // An empty or already seen nonce is dropped without an ack.
-        if (!RememberNonce(envelope.Nonce))
         {
             return Task.FromResult<CyriNixEnvelope?>(null);
         }
@@ -659,6 +654,12 @@ public sealed partial class AgentMessagingService : IAsyncDisposable
         if (!EnvelopeCodec.VerifyMac(envelope, peer.SharedSecret))
         {
             _logger.LogWarning("Dropping agent message from {Sender}: HMAC mismatch.", envelope.SenderDeviceId);
+            return Task.FromResult<CyriNixEnvelope?>(null);
+        }
+        // An empty or already seen nonce is dropped without an ack; only authenticated frames are
+        // remembered, so others cannot evict real nonces.
+        if (!RememberNonce(envelope.Nonce))
+        {
             return Task.FromResult<CyriNixEnvelope?>(null);
         }
         // Drop the message when the peer's route could not be refreshed.
