@@ -2,8 +2,9 @@
  * Defines the envelope exchanged between paired devices and the codec that signs, checks and
  * frames it. Sign stores an HMAC-SHA256 over the kind, nonce, sender id and body, and VerifyMac
  * recomputes it with the same shared secret. The version, timestamp and display name are not part
- * of that input; IsFresh compares the timestamp with this machine's clock. A frame is a four-byte little-endian length followed by the UTF-8 JSON payload,
- * capped at 8 MiB for both writing and reading.
+ * of that input; IsFresh compares the timestamp with this machine's clock. A frame is a four-byte
+ * little-endian length followed by the UTF-8 JSON payload, capped at 8 MiB for both writing and
+ * reading.
  */
 using System.Security.Cryptography;
 using System.Text;
@@ -93,8 +94,10 @@ public static class EnvelopeCodec
     }
 
     /// <summary>
-    /// How far a frame's timestamp may lie from this machine's clock, either way. Nonce sets are
-    /// bounded and start empty after a restart, so a frame older than this counts as a replay.
+    /// How far a frame's timestamp may lie from this machine's clock, either way: a frame stamped 6
+    /// minutes ago, or 6 minutes ahead, is not fresh. Clock drift between devices uses up part of
+    /// it. Nonce sets are bounded and start empty after a restart, so an older frame counts as a
+    /// replay.
     /// </summary>
     public static readonly TimeSpan MaxAge = TimeSpan.FromMinutes(5);
 

@@ -75,12 +75,6 @@ public sealed class CyriNixHost : IAsyncDisposable
     /// Handed to the local agent handler as its execution limit.
     /// </summary>
     private static readonly TimeSpan AgentBridgeExecutionTimeout = TimeSpan.FromMinutes(30);
-    /// <summary>
-    /// HandlePeerForget accepts a notice only if its timestamp is within this span of the local
-    /// clock in either direction. Example: a notice stamped 6 minutes ago, or 6 minutes in the
-    /// future, is ignored. Clock drift between the two devices uses up part of this window.
-    /// </summary>
-    private static readonly TimeSpan PeerForgetMaxAge = TimeSpan.FromMinutes(5);
 
     private readonly ILoggerFactory _loggerFactory;
     /// <summary>Where WakePeerAsync sends its packets (CyriNixHostOptions.WakeOnLanTarget).</summary>
@@ -1068,15 +1062,12 @@ public sealed class CyriNixHost : IAsyncDisposable
     internal CyriNixEnvelope? HandlePeerForget(CyriNixEnvelope envelope)
     {
         var peer = Peers.Get(envelope.SenderDeviceId);
-        // Age is negative when the sender's clock is ahead of this one; the check below limits
-        // both directions.
-        var age = DateTimeOffset.UtcNow - DateTimeOffset.FromUnixTimeMilliseconds(envelope.TimestampMs);
         // The peer must be known, the MAC must verify with that peer's shared secret, and the
-        // notice must be within PeerForgetMaxAge. An unknown sender gets no reply, the same as a
-        // bad signature.
+        // notice must be within EnvelopeCodec.MaxAge of this clock, either way. An unknown sender
+        // gets no reply, the same as a bad signature.
         if (peer is null
             || !EnvelopeCodec.VerifyMac(envelope, peer.SharedSecret)
-            || age > PeerForgetMaxAge || age < -PeerForgetMaxAge)
+            || !EnvelopeCodec.IsFresh(envelope))
         {
             _loggerFactory.CreateLogger<CyriNixHost>().LogWarning(
                 "Ignoring an unverified request to remove paired device {Sender}.", envelope.SenderDeviceId);
